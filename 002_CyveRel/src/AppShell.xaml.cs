@@ -9,6 +9,57 @@ namespace CyveRel
 {
     public partial class AppShell : Shell
     {
+        //Команды протокола вычислителя
+        public enum CommandCodes : UInt16
+        {
+            NewConnection = 1,                      //Первое подключение
+            ReadID = 2,                             //Идентификация
+            ReadID2,                                //Таблица идентификации
+            ReadDateTime,                           //Дата-время
+            ReadSetup,                              //Таблица настроек
+            ReadNSOptions,                          //Настройки без пароля
+            ReadPostNum,                            //Подсистема учета (Option1 - номер)
+            ReadConfigurationVirtualVariable,       //Конфигурационная строка
+            ReadTekyshie,                           //Текущие показания
+            ReadNacoplen,                           //Накопленные показания
+            ReadTrevogi,                            //Таблица состояния (при подключении)
+            ReadStat,                               //Таблица состояния
+            DevArxClear,                            //Очистка журнала
+            DevNakopClear,                          //Сброс накопленных
+            ReadArxivChasov,                        //Часовой архив (Option1 - условие поиска)
+            ReadArxivSytoch,                        //Суточный архив
+            ReadArxivMesych,                        //Месячный архив
+            ReadArxivSummar,                        //Суммарный архив
+            ReadGSMStatus,
+            ReadGSMLog,                             //Журнал GSM (Option2 - позиция записи)
+            GSMConnectionToServerStart,
+            GSMConnectionToServerStop,
+            GSMSendSMSText,
+            ReadWIFIStatus,
+            ReadWIFILog,                            //Журнал WIFI (Option2 - позиция записи)
+            WIFIConnectionToServerStart,
+            WIFIConnectionToServerStop,
+            LoadSetupConfigString,                  //Запись настроек датчиков и хол. воды
+            InstallLoadTable,                       //Запись настроек вычислителя
+            InstallNSOptions,                       //Запись настроек без пароля
+            InstalAlgorithms,                       //Добавление подсистемы учета
+            IndividualAlgorithms,                   //Удаление последней подсистемы учета
+        }
+
+        //Результат выполнения команды (Option1 ответа)
+        public enum OptionsCommand : byte
+        {
+            OK = 1,                                 //Выполнено (для архива: запись есть)
+            CantWrite,                              //Защита от записи
+            NoCommand,                              //Команда не выполнена
+            ErrorValue,                             //Ошибка значения
+        }
+
+        public const int ChasovueRow = DataManager.ChasovueRow;
+        public const int SytochnueRow = DataManager.SytochnueRow;
+        public const int MesyachnueRow = DataManager.MesyachnueRow;
+        public const int SummarnueRow = DataManager.SummarnueRow;
+
         public static DataManager dataManager;                                  //Объект менеджера данных, он обрабатывает полученные команды и данные из вычислителя
         /// <summary>
         /// The starting value of 1 means one percent per increment until a divisor is set.
@@ -36,6 +87,7 @@ namespace CyveRel
         public static DatchikiTemperaturePage datchikiTemperaturePage;          //Настройки датчика температуры
         public static DatchikiDavleniyaPage datchikiDavleniyaPage;              //Настройки датчика давления
         public static DatchikiRasxodaPage datchikiRasxodaPage;                  //Настройки датчика расхода
+        public static ViewModels.DatchikiRasxodaModel datchikiRasxodaModel;     //Карточка датчика расхода
 
         public static PokazaniyaFunctions pokazaniyaFunctions;                  //Функции для работы с показаниями
 

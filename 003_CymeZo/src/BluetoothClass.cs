@@ -63,6 +63,9 @@ namespace CymeZo
         //вызывается если устройство перестало транслировать
         void Adapter_DeviceConnectionLost(object sender, DeviceErrorEventArgs e)
         {
+            // The module of the lost device no longer takes the frames: the next connection
+            // identifies its device anew.
+            App.ModuleClass = null;
             // Adapter events may arrive off the UI thread; the page swap and the dialog must run
             // on the main thread.
             Device.BeginInvokeOnMainThread(() =>

@@ -73,6 +73,12 @@ namespace CymeZo
             return Str;
         }
 
+        // Процедура получения строки из массива байт(Count байт, начиная с Start)
+        public String GetStringFromBytes(byte[] buffer, UInt32 Start, Int64 Count)
+        {
+            return GetStringFromBytes(buffer, (int)Start, (int)(Start + Count));
+        }
+
         // Процедура преобразования символьной строки в фиксированный массив байт ANSI (со знаком)
         public unsafe void GetFixedBytesFromAnsiString(String str, sbyte* data, int MaxLenData)
         {

@@ -78,6 +78,8 @@ namespace CymeZo
             {
                 default:
                     return false;
+                // Firmware v3.1 is served by the same module as v3.0.
+                case "v3.1":
                 case "v3.0":
                     {
                         //инициализация модуля работы с протоколом
@@ -92,20 +94,6 @@ namespace CymeZo
                         App.ApplicationPath, App.DirectoryDownloadsPath }, null, null);
                         // CreateForm is called once the instance exists so the module shows its
                         // own pages.
-                        App.ModuleClass.GetType().GetMethod("CreateForm").Invoke(
-                            App.ModuleClass, new object[] { });
-
-                        return true;
-                    }
-                case "v3.1":
-                    {
-                        //инициализация модуля работы с протоколом
-                        Structures.IdentificationTable id = App.IdentificationTable;
-                        BelmeZa.AppShell.DataEventHandler AppShellSendData = new BelmeZa.AppShell.DataEventHandler(App.BLEClass.SendData);
-                        BelmeZa.AppShell.CloseConnect CloseConnect = new BelmeZa.AppShell.CloseConnect(App.CloseConnect);
-
-                        App.ModuleClass = typeof(BelmeZa.AppShell).Assembly.CreateInstance("BelmeZa.AppShell", false, BindingFlags.ExactBinding, null, new object[] { AppShellSendData, CONVERTS.StructuraToByte(id), CloseConnect,
-                        App.ApplicationPath, App.DirectoryDownloadsPath }, null, null);
                         App.ModuleClass.GetType().GetMethod("CreateForm").Invoke(
                             App.ModuleClass, new object[] { });
 

@@ -1,5 +1,3 @@
-using CyveRel.Models;
-using CyveRel.Services;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -14,8 +12,6 @@ namespace CyveRel.ViewModels
     /// </summary>
     public class BaseViewModel : INotifyPropertyChanged
     {
-        public IDataStore<Item> DataStore => DependencyService.Get<IDataStore<Item>>();
-
         private bool isBusy = false;
         public bool IsBusy
         {

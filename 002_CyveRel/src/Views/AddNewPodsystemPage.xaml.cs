@@ -1,11 +1,12 @@
 using System;
+using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using CymeZo;
 using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
 using CyveRel.ViewModels;
 using Plugin.BLE.Abstractions.Contracts;
-using Plugin.BLE.Abstractions.Extensions;
 
 namespace CyveRel.Views
 {
@@ -335,9 +336,52 @@ namespace CyveRel.Views
 
         //-----------------------------------
         // Переходим к списку 
-        private async void GotoAlgoritmsPage()
+        private async Task GotoAlgoritmsPage()
         {
             await Shell.Current.GoToAsync("//AlgoritmsPage");
+        }
+
+        //Добавление подсистемы: собираем ее из выбранных формул и отправляем в вычислитель
+        private async void Button_Clicked(object sender, EventArgs e)
+        {
+            if (string.IsNullOrWhiteSpace(AlgoritmNameTextBox.Text) || AlgoritmCountChenalsBox.SelectedIndex < 0)
+            {
+                AppShell.userDialogs.Alert("Введите наименование и количество каналов подсистемы", "Подсистемы учета", "Ок");
+                return;
+            }
+            Structures.LoadTable LoadTable = AppShell.LoadTable;
+            Structures.PodSystemaYchetaTY podSystema = PodSystemaFromPage(LoadTable);
+
+            // The reload after the reply reads the settings but not the subsystems, so the new one
+            // is kept in the slot it takes; the reply is handled only on the algorithms page, so
+            // the page is shown before the request goes out.
+            AppShell.PodSystemaYchetaTY[LoadTable.CountPodSystemsYchetaTY] = podSystema;
+            await GotoAlgoritmsPage();
+            AppShell.dataManager.AlgoritmsAddPodSystemaYchetaTY(podSystema);
+        }
+
+        private unsafe Structures.PodSystemaYchetaTY PodSystemaFromPage(Structures.LoadTable LoadTable)
+        {
+            Structures.PodSystemaYchetaTY podSystema = new Structures.PodSystemaYchetaTY();
+            podSystema.CountChenals.FixedElementField = (byte)(AlgoritmCountChenalsBox.SelectedIndex + 1);
+            podSystema.FirstUsedNumberChenal.FixedElementField = LoadTable.CountUsedNumberChenal;
+            podSystema.UseTemperatOkrSredu = (byte)AlgoritmUseTemperatOkrSredu.SelectedIndex;
+            podSystema.QcharIndex = 0xFF;
+            CONVERTS.GetUniFixedBytesFromString(AlgoritmNameTextBox.Text, podSystema.Texts, 0, Structures.PodSystemTextLen);
+
+            CheckBox[] checks = { AlgoritmAddsCheckBox1, AlgoritmAddsCheckBox2, AlgoritmAddsCheckBox3, AlgoritmAddsCheckBox4,
+                                  AlgoritmQCheckBox1, AlgoritmQCheckBox2, AlgoritmQCheckBox3, AlgoritmQCheckBox4 };
+            Picker[] formulas = { AlgoritmMassaComboBox1, AlgoritmMassaComboBox2, AlgoritmMassaComboBox3, AlgoritmMassaComboBox4,
+                                  AlgoritmQComboBox1, AlgoritmQComboBox2, AlgoritmQComboBox3, AlgoritmQComboBox4 };
+            for (int k = 0; k < formulas.Length; k++)
+            {
+                if (!checks[k].IsVisible || !checks[k].IsChecked || formulas[k].SelectedIndex < 0) continue;
+                string formula = formulas[k].Items[formulas[k].SelectedIndex];
+                CONVERTS.GetUniFixedBytesFromString(formula, podSystema.Texts, (k + 1) * Structures.PodSystemTextLen, Structures.PodSystemTextLen);
+                if (formula.StartsWith("dGm")) podSystema.dGmNumber = (byte)(LoadTable.CountUsedDeltaMassaPeremen + 1);
+                if (formula.StartsWith("Q" + Qchar[LoadTable.CountUsedQperemen])) podSystema.QcharIndex = LoadTable.CountUsedQperemen;
+            }
+            return podSystema;
         }
     }
 }

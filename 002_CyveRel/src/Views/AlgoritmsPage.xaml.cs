@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 
 using Xamarin.Forms;
+using CymeZo;
 
 using Plugin.BLE;
 using Plugin.BLE.Abstractions;
@@ -61,6 +62,39 @@ namespace CyveRel.Views
         public void MakeEnableAddSystemButton(bool EnableState)
         {
             AlgoritmsAddSystemButton.IsEnabled = EnableState;
+        }
+
+        //Список подсистем учета с их каналами и формулами; вызывается и из потока приема данных
+        public unsafe void AlgoritmsLoadAllPodsystemsTY()
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                AlgoritmsData.Clear();
+                for (int i = 0; i < AppShell.LoadTable.CountPodSystemsYchetaTY && i < Structures.PodSystemsMax; i++)
+                {
+                    Structures.PodSystemaYchetaTY podSystema = AppShell.PodSystemaYchetaTY[i];
+                    string GroupName = (i + 1).ToString() + ". " + Text(podSystema, 0);
+                    int first = podSystema.FirstUsedNumberChenal.FixedElementField + 1;
+                    string chenals = string.Join(" ", Enumerable.Range(first, podSystema.CountChenals.FixedElementField)
+                        .Select(n => "[t" + n + ", P" + n + ", V" + n + "]"));
+                    AlgoritmsData.Add(new ViewModels.PokazaniyaListViewModel { GroupName = GroupName, Name = "Каналы:", Value = chenals, ValueED = "" });
+                    AlgoritmsData.Add(new ViewModels.PokazaniyaListViewModel { GroupName = GroupName, Name = "Датчик окр. среды:", Value = podSystema.UseTemperatOkrSredu == 1 ? "Да" : "Нет", ValueED = "" });
+                    for (int k = 1; k <= 8; k++)
+                    {
+                        string formula = Text(podSystema, k);
+                        if (formula != "")
+                            AlgoritmsData.Add(new ViewModels.PokazaniyaListViewModel { GroupName = GroupName, Name = k <= 4 ? "Учет массы:" : "Формула ТЭ:", Value = formula, ValueED = "" });
+                    }
+                    if (podSystema.QcharIndex < Qchar.Length)
+                        AlgoritmsData.Add(new ViewModels.PokazaniyaListViewModel { GroupName = GroupName, Name = "Суммарная ТЭ:", Value = "Q" + Qchar[podSystema.QcharIndex], ValueED = "" });
+                }
+                ShowAlgoritmsGroups();
+            });
+        }
+
+        unsafe string Text(Structures.PodSystemaYchetaTY podSystema, int index)
+        {
+            return CONVERTS.GetUniStringFromFixedBytes(podSystema.Texts + index * Structures.PodSystemTextLen, Structures.PodSystemTextLen).TrimEnd('\0');
         }
 
         void ShowAlgoritmsGroups()

@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using CyveRel.ViewModels;
 using Acr.UserDialogs;
 using Xamarin.Forms;
+using CymeZo;
 using Xamarin.Essentials;
 
 

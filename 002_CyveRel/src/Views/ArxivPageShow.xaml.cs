@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using CyveRel.Models;
 using CyveRel.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using CyveRel.ViewModels;
 using Xamarin.Forms;
@@ -26,6 +27,47 @@ namespace CyveRel.Views
             // Marshals loading onto the UI thread, so callers off the main thread can refresh the
             // list.
             Device.BeginInvokeOnMainThread(LoadTemperatureData);
+        }
+
+        //Карточки датчиков температуры по занятым каналам из таблицы настроек
+        unsafe void LoadTemperatureData()
+        {
+            Structures.LoadTable loadTable = AppShell.LoadTable;
+            ParamsList.Clear();
+            for (int i = 0; i < loadTable.CountUsedNumberChenal && i < Structures.ChenalsMax; i++)
+            {
+                int chenal = i;
+                DatchikiTemperatureModel model = new DatchikiTemperatureModel
+                {
+                    PeremenText = "t" + (i + 1).ToString(),
+                    Switch_temperatura_Items = new List<string> { "Датчик", "Константа", "Отключен" },
+                    Switch_temperatura = loadTable.Switch_temperatura[i],
+                    Type_datchikov_temperatur_Items = new List<string> { "Pt (W100=1,385)", "Pt (W100=1,391)", "Cu (W100=1,428)" },
+                    Type_datchikov_temperatur = loadTable.Type_datchikov_temperatur[i],
+                    Ro_datchikov_temperatur_Items = new List<string> { "100", "500", "1000" },
+                    Ro_datchikov_temperatur = loadTable.Ro_datchikov_temperatur[i],
+                    Temperatura_value = loadTable.Temperatura_value[i].ToString(),
+                    Temperatura_MinValue = loadTable.Temperatura_MinValue[i].ToString(),
+                    Temperatura_MaxValue = loadTable.Temperatura_MaxValue[i].ToString()
+                };
+                model.SaveButton = new Command(() => SaveTemperatura(chenal, model));
+                ParamsList.Add(model);
+            }
+            TemperatureListView.ItemsSource = ParamsList;
+        }
+
+        //Запись карточки в таблицу настроек и отправка в вычислитель
+        unsafe void SaveTemperatura(int chenal, DatchikiTemperatureModel model)
+        {
+            Structures.LoadTable loadTable = AppShell.LoadTable;
+            loadTable.Switch_temperatura[chenal] = (byte)model.Switch_temperatura;
+            loadTable.Type_datchikov_temperatur[chenal] = (byte)model.Type_datchikov_temperatur;
+            loadTable.Ro_datchikov_temperatur[chenal] = (byte)model.Ro_datchikov_temperatur;
+            loadTable.Temperatura_value[chenal] = float.Parse(model.Temperatura_value.Replace('.', ','));
+            loadTable.Temperatura_MinValue[chenal] = float.Parse(model.Temperatura_MinValue.Replace('.', ','));
+            loadTable.Temperatura_MaxValue[chenal] = float.Parse(model.Temperatura_MaxValue.Replace('.', ','));
+            AppShell.LoadTable = loadTable;
+            AppShell.dataManager.SaveLoadTableWithConfigString();
         }
 
     }

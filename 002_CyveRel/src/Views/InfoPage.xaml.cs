@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Timers;
 
 using Xamarin.Forms;
+using CymeZo;
 using System.Windows.Input;
 using Xamarin.Forms.Xaml;
 using System.Collections.ObjectModel;

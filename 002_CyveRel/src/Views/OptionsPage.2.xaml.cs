@@ -13,6 +13,15 @@ namespace CyveRel.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OptionsPage : ContentPage
     {
+        private OptionsPage OptionsContent;
+        private Picker work_function_Picker, time_integrirov_Picker, ActionsOnSwitchOffPitanie_Picker;
+        private DatePicker StartHeatdate_Picker, EndHeatdate_Picker;
+        private Entry INF_IP_Entry, INF_port_Entry, INF_Login_Entry, INF_Password_Entry;
+        private Picker switch_GSM_modul_Picker, GSM_wait_Picker, GSM_timeconnect_Picker;
+        private Picker switch_WiFi_modul_Picker, WiFi_powermode_Picker, WiFi_timeconnect_Picker;
+        private Entry WiFi_ssid_Entry, WiFi_Password_Entry;
+        private Picker switch_Bluetooth_modul_Picker, switch_LoRa_modul_Picker;
+
         /// <summary>
         /// Builds the page in code and assigns the named fields that the save handlers read. Each
         /// section's body grid must be given at least as many rows as AddRow/AddCell use, e.g. five

@@ -1,8 +1,8 @@
-using CyveRel.Models;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Xamarin.Forms;
+using CymeZo;
 using Xamarin.Forms.Xaml;
 
 namespace CyveRel.Views

@@ -1,4 +1,3 @@
-using CyveRel.Models;
 using CyveRel.ViewModels;
 using System;
 using Xamarin.Forms;
@@ -7,10 +6,7 @@ using Plugin.BLE;
 using Plugin.BLE.Abstractions;
 using System.Threading.Tasks;
 using System.Threading;
-using static CyveRel.Models.DataProg;
-using static CyveRel.Models.DataGit;
 using Acr.UserDialogs;
-using CyveRel.EventArgsClasses;
 
 namespace CyveRel.Views
 {

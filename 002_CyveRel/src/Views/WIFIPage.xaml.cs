@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using CymeZo;
 using Xamarin.Forms.Xaml;
 
 namespace CyveRel.Views

@@ -2,10 +2,8 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
-using TalroVel.Vyciclitel;
-using TalroVel.Vyciclitel.Mode1;
-using TalroVel.Vyciclitel.Mode2;
 using CymeZo.ViewModels;
+using CyveRel.ViewModels;
 using Plugin.BLE.Abstractions;
 using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions.Exceptions;
@@ -119,7 +117,7 @@ namespace CymeZo.Views
             string result;
             // Pressing the dialog's cancel button cancels the token passed to ConnectToDevice;
             // disposing the handle closes the dialog once the attempt returns.
-            using (App.userDialogs.AlertAsync(ac, cancelToken: cts.Token))
+            using (App.userDialogs.Alert(ac))
             {
                 result = await App.BLEClass.ConnectToDevice(device, App.userDialogs, cts.Token);
             }

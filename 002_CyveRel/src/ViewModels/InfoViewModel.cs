@@ -1,0 +1,6 @@
+namespace CyveRel.ViewModels
+{
+    public class InfoViewModel : BaseViewModel
+    {
+    }
+}

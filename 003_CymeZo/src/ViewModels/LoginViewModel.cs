@@ -1,0 +1,8 @@
+using CyveRel.ViewModels;
+
+namespace CymeZo.ViewModels
+{
+    public class LoginViewModel : BaseViewModel
+    {
+    }
+}

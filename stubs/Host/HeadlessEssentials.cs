@@ -1,0 +1,86 @@
+// Part of the stand-in for the Android host: the platform part of Xamarin.Essentials that Android gives the real package.
+using System;
+using System.Collections.Concurrent;
+using System.Threading.Tasks;
+using HarmonyLib;
+
+namespace Headless
+{
+    /// <summary>Xamarin.Essentials' netstandard build throws NotImplementedInReferenceAssemblyException from every
+    /// internal Platform* method. Those are tiny throw-only methods (never inlined), so we detour them with Harmony
+    /// prefixes; the public API and its shared logic (e.g. VersionTracking) run unchanged on top.</summary>
+    public static class HeadlessEssentials
+    {
+        public static string Version = "1.0.0", Build = "1", Name = "XfApp", PackageName = "com.example.xfapp";
+        static readonly ConcurrentDictionary<string, object> Store = new ConcurrentDictionary<string, object>();
+        static MainThreadDispatcher D;
+        static Harmony H;
+
+        public static void Install(MainThreadDispatcher d)
+        {
+            D = d;
+            H = new Harmony("headless.essentials");
+            Patch("MainThread", "get_PlatformIsMainThread", nameof(IsMainThread));
+            Patch("MainThread", "PlatformBeginInvokeOnMainThread", nameof(BeginInvoke));
+            Patch("AppInfo", "PlatformGetVersionString", nameof(VersionString));
+            Patch("AppInfo", "PlatformGetBuild", nameof(BuildString));
+            Patch("AppInfo", "PlatformGetName", nameof(AppName));
+            Patch("AppInfo", "PlatformGetPackageName", nameof(Package));
+            Patch("Launcher", "PlatformOpenAsync", nameof(OpenAsync), typeof(Uri));
+            Patch("Launcher", "PlatformCanOpenAsync", nameof(CanOpenAsync), typeof(Uri));
+            Patch("Launcher", "PlatformTryOpenAsync", nameof(TryOpenAsync), typeof(Uri));
+            Patch("Share", "PlatformRequestAsync", nameof(ShareFiles), typeof(Xamarin.Essentials.ShareMultipleFilesRequest));
+            Patch("Preferences", "PlatformContainsKey", nameof(ContainsKey));
+            Patch("Preferences", "PlatformRemove", nameof(Remove));
+            Patch("Preferences", "PlatformClear", nameof(Clear));
+            Pref<bool>.Install(); Pref<int>.Install(); Pref<long>.Install(); Pref<double>.Install(); Pref<float>.Install();
+            // PlatformGet<string> shares canonical code with every reference-type T, and Harmony's patch of the
+            // closed MethodInfo is not hit through Get<__Canon>: patch the public string overloads instead.
+            Patch("Preferences", "Get", typeof(Pref<string>), "Get", null, typeof(string), typeof(string), typeof(string));
+            Patch("Preferences", "Set", typeof(Pref<string>), "Set", null, typeof(string), typeof(string), typeof(string));
+        }
+
+        static void Patch(string type, string method, string prefix, params Type[] args) => Patch(type, method, typeof(HeadlessEssentials), prefix, null, args);
+        static void Patch(string type, string method, Type host, string prefix, Type generic, params Type[] args)
+        {
+            var t = typeof(Xamarin.Essentials.MainThread).Assembly.GetType("Xamarin.Essentials." + type, true);
+            var m = AccessTools.Method(t, method, args.Length == 0 ? null : args) ?? throw new MissingMethodException(type, method);
+            if (generic != null) m = m.MakeGenericMethod(generic);
+            H.Patch(m, prefix: new HarmonyMethod(AccessTools.Method(host, prefix)));
+        }
+
+        // Prefixes: parameter names must match the originals; return false = skip the throwing original.
+        static bool IsMainThread(ref bool __result) { __result = D.IsMainThread; return false; }
+        static bool BeginInvoke(Action action) { D.Post(action); return false; }
+        static bool VersionString(ref string __result) { __result = Version; return false; }
+        static bool BuildString(ref string __result) { __result = Build; return false; }
+        static bool AppName(ref string __result) { __result = Name; return false; }
+        static bool Package(ref string __result) { __result = PackageName; return false; }
+        static bool OpenAsync(Uri uri, ref Task __result) { HeadlessForms.OpenUriHandler?.Invoke(uri); __result = Task.CompletedTask; return false; }
+        static bool CanOpenAsync(Uri uri, ref Task<bool> __result) { __result = Task.FromResult(true); return false; }
+        static bool TryOpenAsync(Uri uri, ref Task<bool> __result) { HeadlessForms.OpenUriHandler?.Invoke(uri); __result = Task.FromResult(true); return false; }
+        static bool ShareFiles(Xamarin.Essentials.ShareMultipleFilesRequest request, ref Task __result)
+        {
+            foreach (var file in request.Files) { Phone.Shared = file.FullPath; Acr.UserDialogs.UserDialogs.Show($"[share] {request.Title}: {file.FullPath}"); }
+            __result = Task.CompletedTask;
+            return false;
+        }
+        static string K(string key, string sharedName) => (sharedName ?? "") + "\u0001" + key;
+        static bool ContainsKey(string key, string sharedName, ref bool __result) { __result = Store.ContainsKey(K(key, sharedName)); return false; }
+        static bool Remove(string key, string sharedName) { Store.TryRemove(K(key, sharedName), out _); return false; }
+        static bool Clear(string sharedName) { foreach (var k in Store.Keys) if (k.StartsWith((sharedName ?? "") + "\u0001")) Store.TryRemove(k, out _); return false; }
+
+        static class Pref<T>   // PlatformGet<T>/PlatformSet<T> are generic: patch each instantiation Preferences uses
+        {
+            public static void Install()
+            {
+                Patch("Preferences", "PlatformGet", typeof(Pref<T>), nameof(Get), typeof(T));
+                Patch("Preferences", "PlatformSet", typeof(Pref<T>), nameof(Set), typeof(T));
+            }
+            internal static bool Get(string key, T defaultValue, string sharedName, ref T __result)
+            { __result = Store.TryGetValue(K(key, sharedName), out var v) && v is T t ? t : defaultValue; return false; }
+            internal static bool Set(string key, T value, string sharedName)
+            { if (value == null) Store.TryRemove(K(key, sharedName), out _); else Store[K(key, sharedName)] = value; return false; }
+        }
+    }
+}
