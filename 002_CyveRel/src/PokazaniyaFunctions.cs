@@ -38,7 +38,7 @@ namespace CyveRel
 
         /// <summary>
         /// Reads the names and units from the configuration string and lists the subsystems in the
-        /// picker.
+        /// picker, the first one chosen.
         /// </summary>
         public unsafe void PriparePokazViewFromConfigurationString(Picker picker)
         {
@@ -76,6 +76,7 @@ namespace CyveRel
                 Structures.PodSystemaYchetaTY podSystema = AppShell.PodSystemaYchetaTY[i];
                 picker.Items.Add(CONVERTS.GetUniStringFromFixedBytes(podSystema.Texts, Structures.PodSystemTextLen).TrimEnd('\0'));
             }
+            if (picker.Items.Count > 0) picker.SelectedIndex = 0;
         }
 
         /// <summary>

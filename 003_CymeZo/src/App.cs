@@ -4,7 +4,9 @@ using Acr.UserDialogs;
 using CymeZo.Views;
 using Plugin.BLE.Abstractions.Contracts;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
 namespace CymeZo
 {
     /// <summary>

@@ -57,9 +57,10 @@ namespace Headless
                             string title = section.Items.Count > 1 ? item.Title + " / " + content.Title : item.Title;
                             Add(shell.CurrentItem?.CurrentItem?.CurrentItem == content ? "[menu*] " : "[menu] ", title, () =>
                             {
-                                shell.CurrentItem = item;
-                                item.CurrentItem = section;
+                                // Innermost first, so only the chosen page is created.
                                 section.CurrentItem = content;
+                                item.CurrentItem = section;
+                                shell.CurrentItem = item;
                             });
                         }
                 }
@@ -110,7 +111,13 @@ namespace Headless
                     Add("[date] ", date.Date.ToString("dd.MM.yyyy"), null, v => date.Date = DateTime.ParseExact(v, "dd.MM.yyyy", CultureInfo.InvariantCulture), date.IsEnabled, indent);
                     return;
                 case TimePicker time:
-                    Add("[time] ", time.Time.ToString(@"hh\:mm"), () => time.Focus(), v => time.Time = TimeSpan.Parse(v, CultureInfo.InvariantCulture), time.IsEnabled, indent);
+                    Add("[time] ", time.Time.ToString(@"hh\:mm"), null, v =>
+                    {
+                        // As the phone's time dialog: the time is set, then the picker gains and loses focus.
+                        time.Time = TimeSpan.Parse(v, CultureInfo.InvariantCulture);
+                        ((IVisualElementController)time).SetValueFromRenderer(IsFocusedKey, true);
+                        ((IVisualElementController)time).SetValueFromRenderer(IsFocusedKey, false);
+                    }, time.IsEnabled, indent);
                     return;
                 case CheckBox check:
                     Add(check.IsChecked ? "[x] " : "[ ] ", "", () => check.IsChecked = !check.IsChecked, null, check.IsEnabled, indent);
@@ -158,6 +165,9 @@ namespace Headless
             cell.Parent = list;
             Walk(cell.View, indent);
         }
+
+        static readonly BindablePropertyKey IsFocusedKey = (BindablePropertyKey)typeof(VisualElement)
+            .GetField("IsFocusedPropertyKey", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(null);
 
         static string Mark(VisualElement element) =>
             element.BackgroundColor == Color.Red ? " (invalid)" : element.BackgroundColor == Color.Yellow ? " (changed)" : "";
