@@ -124,6 +124,10 @@ namespace CyveRel
             сloseсonnect = closeConnect_in;
 
             InitializeComponent();
+            // The first replies are taken for the info page while no page of this shell is shown
+            // yet (the current page and infoPage are then both null), so the page of an earlier
+            // connection must not stay registered.
+            infoPage = null;
 
             Routing.RegisterRoute(nameof(InfoPage), typeof(InfoPage));
 

@@ -63,8 +63,8 @@ namespace CymeZo
         //вызывается если устройство перестало транслировать
         void Adapter_DeviceConnectionLost(object sender, DeviceErrorEventArgs e)
         {
-            // The module of the lost device no longer takes the frames: the next connection
-            // identifies its device anew.
+            // The module of the device no longer takes the frames: the next connection identifies
+            // its device anew.
             App.ModuleClass = null;
             // Adapter events may arrive off the UI thread; the page swap and the dialog must run
             // on the main thread.
@@ -81,6 +81,7 @@ namespace CymeZo
         //отключение устройствами
         void Adapter_DeviceDisconnected(object sender, DeviceEventArgs e)
         {
+            App.ModuleClass = null;
             Device.BeginInvokeOnMainThread(() =>
             {
                 Application.Current.MainPage = App.loginPage;

@@ -74,6 +74,7 @@ namespace CymeZo.Tests
             foreach (var device in phone.Radio.Adapter.ConnectedDevices.ToList()) phone.Radio.Adapter.DisconnectDeviceAsync(device).Wait();
             phone.Radio.Adapter.StopScanningForDevicesAsync().Wait();
             UserDialogs.Answer(false);
+            CymeZo.App.ModuleClass = null;
             Thread.Sleep(100);
             try { Directory.Delete(folder, true); } catch (IOException) { }
         }
