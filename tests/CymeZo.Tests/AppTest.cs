@@ -38,6 +38,9 @@ namespace CymeZo.Tests
 
         protected string Do(string command) => Phone.OnUI(() => screen.Do(command));
         protected string Show() => Do("show");
+        /// <summary>The number of the k-th control shown whose line has the text, as "#N".</summary>
+        protected string Num(string text, int occurrence = 1) =>
+            Show().Split('\n').Where(l => l.StartsWith("#") && l.Contains(text)).ElementAt(occurrence - 1).Split(' ')[0];
         protected static bool Dialog(string text) => UserDialogs.Shown.Any(line => line.Contains(text));
 
         protected static void WaitFor(Func<bool> condition, string what, int milliseconds = 15000)
