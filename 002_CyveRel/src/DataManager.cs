@@ -428,8 +428,12 @@ namespace CyveRel
                                     AppShell.nacoplenPage.ShowPodSystemsInPicker();
                                 });
                             }
-                            // These sensor pages are refreshed only at the end of the chain, once
-                            // every table they read is loaded.
+                            // These pages are refreshed only at the end of the chain, once every
+                            // table they read is loaded.
+                            if (AppShell.paramColdWaterPage != null)
+                            {
+                                AppShell.paramColdWaterPage.ShowColdWaterOptions();
+                            }
                             if (AppShell.datchikiTemperaturePage != null)
                             {
                                 AppShell.datchikiTemperaturePage.ShowPeremens();

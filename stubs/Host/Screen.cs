@@ -24,6 +24,7 @@ namespace Headless
         }
 
         readonly List<Control> controls = new List<Control>();
+        readonly System.Runtime.CompilerServices.ConditionalWeakTable<object, ViewCell> cells = new System.Runtime.CompilerServices.ConditionalWeakTable<object, ViewCell>();
         readonly StringBuilder output = new StringBuilder();
 
         /// <summary>The page the user sees now.</summary>
@@ -159,10 +160,16 @@ namespace Headless
 
         void WalkRow(ListView list, object row, string indent)
         {
-            var template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(row, list) : list.ItemTemplate;
-            if (!(template?.CreateContent() is ViewCell cell)) { Line(indent + row); return; }
-            cell.BindingContext = row;
-            cell.Parent = list;
+            // A row keeps its cell, as on screen, so what the user typed stays in it.
+            if (!cells.TryGetValue(row, out ViewCell cell))
+            {
+                var template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(row, list) : list.ItemTemplate;
+                cell = template?.CreateContent() as ViewCell;
+                if (cell == null) { Line(indent + row); return; }
+                cell.BindingContext = row;
+                cell.Parent = list;
+                cells.Add(row, cell);
+            }
             Walk(cell.View, indent);
         }
 
