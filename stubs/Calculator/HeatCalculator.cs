@@ -181,11 +181,11 @@ namespace Calculator
                 case Cmd.ReadGSMStatus: return GSM;
                 case Cmd.ReadGSMLog: return GSMLog.Read(out option2);
                 case Cmd.GSMConnectionToServerStart:
-                    GSM[0] = 3; GSM[4] = 1;     // GSM_NowMode: TCP/IP; IsConnectedToServer
+                    SetGSM(3, 1);               // TCP/IP, connected to the server
                     GSMLog.Write("AT+CIPSTART=\"TCP\",\"" + Text(NSOptions, 0, 28) + "\"," + Text(NSOptions, 28, 6) + "\r\nCONNECT OK\r\n");
                     return new byte[0];
                 case Cmd.GSMConnectionToServerStop:
-                    GSM[0] = 4; GSM[4] = 0;     // GSM_NowMode: waiting
+                    SetGSM(4, 0);               // waiting
                     GSMLog.Write("AT+CIPCLOSE\r\nCLOSE OK\r\n");
                     return new byte[0];
                 case Cmd.GSMSendSMSText:
@@ -194,11 +194,11 @@ namespace Calculator
                 case Cmd.ReadWIFIStatus: return WIFI;
                 case Cmd.ReadWIFILog: return WIFILog.Read(out option2);
                 case Cmd.WIFIConnectionToServerStart:
-                    WIFI[2] = 1;                // IsConnectedToServer
+                    SetWIFI(1, 4);              // module on, connected to the network
                     WIFILog.Write("TCP connect " + Text(NSOptions, 0, 28) + ":" + Text(NSOptions, 28, 6) + " OK\r\n");
                     return new byte[0];
                 case Cmd.WIFIConnectionToServerStop:
-                    WIFI[2] = 0;
+                    SetWIFI(0, 3);              // module off, disconnected
                     WIFILog.Write("TCP closed\r\n");
                     return new byte[0];
                 case Cmd.LoadSetupConfigString:
@@ -217,6 +217,20 @@ namespace Calculator
                 case Cmd.IndividualAlgorithms: return DeleteLastPodSystem(out result);
             }
             return null;
+        }
+
+        void SetGSM(byte mode, byte connected)
+        {
+            var gsm = Read<Structures.GSMStatus>(GSM);
+            unsafe { gsm.GSM_NowMode[0] = mode; gsm.IsConnectedToServer[0] = connected; }
+            GSM = Bytes(gsm);
+        }
+
+        void SetWIFI(byte on, byte status)
+        {
+            var wifi = Read<Structures.WIFIStatus>(WIFI);
+            unsafe { wifi.SwitchModule[0] = on; wifi.IsConnectedToServer[0] = on; wifi.Status[0] = status; }
+            WIFI = Bytes(wifi);
         }
 
         void Store(byte[] data, byte[] table)

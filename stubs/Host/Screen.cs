@@ -123,6 +123,9 @@ namespace Headless
                 case CheckBox check:
                     Add(check.IsChecked ? "[x] " : "[ ] ", "", () => check.IsChecked = !check.IsChecked, null, check.IsEnabled, indent);
                     return;
+                case RadioButton radio:
+                    Line(indent + (radio.IsChecked ? "(*) " : "( ) ") + radio.Content);
+                    return;
                 case Button button:
                     Add("[button] ", button.Text, () => ((IButtonController)button).SendClicked(), null, button.IsEnabled, indent);
                     return;
