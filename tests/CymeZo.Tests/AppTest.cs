@@ -62,6 +62,23 @@ namespace CymeZo.Tests
             WaitFor(() => Dialog("[progress closed] Загрузка") && Screen.CurrentPage == CyveRel.AppShell.infoPage && Show().Contains("Количество суммарных записей"), "the info page");
         }
 
+        /// <summary>Starts the phone with the v3.0 sample calculator and connects to it.</summary>
+        protected HeatCalculator Connected(bool writeLocked = false)
+        {
+            var calculator = Device("v30.txt");
+            if (writeLocked) calculator.Apply("StatusTable.SwitchSaveButton", "0");
+            StartPhone(calculator);
+            Connect(calculator);
+            return calculator;
+        }
+
+        protected HeatCalculator OpenWith(string menu, string text, bool writeLocked = false)
+        {
+            var calculator = Connected(writeLocked);
+            Open(menu, text);
+            return calculator;
+        }
+
         /// <summary>Opens a module page from the flyout and waits until it shows the text.</summary>
         protected string Open(string menu, string text)
         {

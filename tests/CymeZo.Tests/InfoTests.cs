@@ -10,9 +10,7 @@ namespace CymeZo.Tests
         [Fact]
         public void StartChainShowsEveryRowFromTheDevice()
         {
-            var calculator = Device("v30.txt");
-            StartPhone(calculator);
-            Connect(calculator);
+            var calculator = Connected();
             string page = Show();
 
             Assert.True(Dialog("[progress] Загрузка: 90%"));

@@ -12,14 +12,6 @@ namespace CymeZo.Tests
     /// <summary>Current and accumulated readings, the archive viewer and the archive download.</summary>
     public class ReadingsAndArchiveTests : AppTest
     {
-        HeatCalculator Connected()
-        {
-            var calculator = Device("v30.txt");
-            StartPhone(calculator);
-            Connect(calculator);
-            return calculator;
-        }
-
         [Fact]
         public void CurrentReadingsShowTheChosenSubsystemAndRefresh()
         {

@@ -11,16 +11,6 @@ namespace CymeZo.Tests
     /// <summary>The Settings page (calculator table and the options that need no password) and the Service page.</summary>
     public class SettingsAndServiceTests : AppTest
     {
-        HeatCalculator OpenWith(string menu, string text, bool writeLocked = false)
-        {
-            var calculator = Device("v30.txt");
-            if (writeLocked) calculator.Apply("StatusTable.SwitchSaveButton", "0");
-            StartPhone(calculator);
-            Connect(calculator);
-            Open(menu, text);
-            return calculator;
-        }
-
         static string Text(byte[] image, string field, int length) =>
             Encoding.ASCII.GetString(image, (int)System.Runtime.InteropServices.Marshal.OffsetOf<CyveRel.Structures.NotSecurityOptionsTable>(field), length).Split('\0')[0];
 

@@ -10,16 +10,6 @@ namespace CymeZo.Tests
     /// <summary>Metering subsystems (algorithms), cold-water parameters and sensor settings.</summary>
     public class SubsystemsAndSensorsTests : AppTest
     {
-        HeatCalculator OpenWith(string menu, string text, bool writeLocked = false)
-        {
-            var calculator = Device("v30.txt");
-            if (writeLocked) calculator.Apply("StatusTable.SwitchSaveButton", "0");
-            StartPhone(calculator);
-            Connect(calculator);
-            Open(menu, text);
-            return calculator;
-        }
-
         CyveRel.Structures.LoadTable Load(HeatCalculator calculator) => Read<CyveRel.Structures.LoadTable>(calculator.Load);
         unsafe float PMax(HeatCalculator calculator) { var load = Load(calculator); return load.Davlenie_P_max[0]; }
 

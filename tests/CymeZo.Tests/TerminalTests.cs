@@ -8,15 +8,6 @@ namespace CymeZo.Tests
     /// <summary>The GSM and Wi-Fi terminal pages: status, log and connection commands.</summary>
     public class TerminalTests : AppTest
     {
-        HeatCalculator OpenWith(string menu, string text)
-        {
-            var calculator = Device("v30.txt");
-            StartPhone(calculator);
-            Connect(calculator);
-            Open(menu, text);
-            return calculator;
-        }
-
         [Fact]
         public void GsmPageShowsStatusAndLogAndConnectsToTheServer()
         {
