@@ -43,20 +43,11 @@ namespace Acr.UserDialogs
         /// <summary>Where the lines go; the console unless the host says otherwise.</summary>
         public static Action<string> Output = Console.WriteLine;
         static TaskCompletionSource<bool> pendingConfirm;
-        static AlertConfig openAlert;
 
         public static void Show(string line) { Shown.Enqueue(line); Output?.Invoke(line); }
 
         /// <summary>The user's answer to the open confirm; false when none is open.</summary>
         public static bool Answer(bool ok) => Interlocked.Exchange(ref pendingConfirm, null)?.TrySetResult(ok) ?? false;
-
-        /// <summary>The user presses the button of the open alert that has an action.</summary>
-        public static bool PressAlert()
-        {
-            var config = Interlocked.Exchange(ref openAlert, null);
-            config?.OnAction?.Invoke();
-            return config != null;
-        }
 
         public IDisposable Alert(string message, string title = null, string okText = null)
         {
@@ -66,9 +57,8 @@ namespace Acr.UserDialogs
 
         public IDisposable Alert(AlertConfig config)
         {
-            openAlert = config;
             Show($"[alert] {config.Title}: {config.Message} [{config.OkText}]");
-            return new Closer(() => { Interlocked.CompareExchange(ref openAlert, null, config); Show($"[alert closed] {config.Title}"); });
+            return new Closer(() => Show($"[alert closed] {config.Title}"));
         }
 
         public Task AlertAsync(string message, string title = null, string okText = null, CancellationToken? cancelToken = null)

@@ -13,22 +13,16 @@ namespace Headless
     {
         public static string Version = "1.0.0", Build = "1", Name = "XfApp", PackageName = "com.example.xfapp";
         static readonly ConcurrentDictionary<string, object> Store = new ConcurrentDictionary<string, object>();
-        static MainThreadDispatcher D;
         static Harmony H;
 
-        public static void Install(MainThreadDispatcher d)
+        public static void Install()
         {
-            D = d;
             H = new Harmony("headless.essentials");
-            Patch("MainThread", "get_PlatformIsMainThread", nameof(IsMainThread));
-            Patch("MainThread", "PlatformBeginInvokeOnMainThread", nameof(BeginInvoke));
             Patch("AppInfo", "PlatformGetVersionString", nameof(VersionString));
             Patch("AppInfo", "PlatformGetBuild", nameof(BuildString));
             Patch("AppInfo", "PlatformGetName", nameof(AppName));
             Patch("AppInfo", "PlatformGetPackageName", nameof(Package));
             Patch("Launcher", "PlatformOpenAsync", nameof(OpenAsync), typeof(Uri));
-            Patch("Launcher", "PlatformCanOpenAsync", nameof(CanOpenAsync), typeof(Uri));
-            Patch("Launcher", "PlatformTryOpenAsync", nameof(TryOpenAsync), typeof(Uri));
             Patch("Share", "PlatformRequestAsync", nameof(ShareFiles), typeof(Xamarin.Essentials.ShareMultipleFilesRequest));
             Patch("Preferences", "PlatformContainsKey", nameof(ContainsKey));
             Patch("Preferences", "PlatformRemove", nameof(Remove));
@@ -50,15 +44,11 @@ namespace Headless
         }
 
         // Prefixes: parameter names must match the originals; return false = skip the throwing original.
-        static bool IsMainThread(ref bool __result) { __result = D.IsMainThread; return false; }
-        static bool BeginInvoke(Action action) { D.Post(action); return false; }
         static bool VersionString(ref string __result) { __result = Version; return false; }
         static bool BuildString(ref string __result) { __result = Build; return false; }
         static bool AppName(ref string __result) { __result = Name; return false; }
         static bool Package(ref string __result) { __result = PackageName; return false; }
         static bool OpenAsync(Uri uri, ref Task __result) { HeadlessForms.OpenUriHandler?.Invoke(uri); __result = Task.CompletedTask; return false; }
-        static bool CanOpenAsync(Uri uri, ref Task<bool> __result) { __result = Task.FromResult(true); return false; }
-        static bool TryOpenAsync(Uri uri, ref Task<bool> __result) { HeadlessForms.OpenUriHandler?.Invoke(uri); __result = Task.FromResult(true); return false; }
         static bool ShareFiles(Xamarin.Essentials.ShareMultipleFilesRequest request, ref Task __result)
         {
             foreach (var file in request.Files) { Phone.Shared = file.FullPath; Acr.UserDialogs.UserDialogs.Show($"[share] {request.Title}: {file.FullPath}"); }

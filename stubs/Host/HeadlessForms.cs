@@ -24,7 +24,6 @@ namespace Headless
             Device.Info = new HeadlessDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, HeadlessSystemResources>();
-            DependencyService.Register<IDeserializer, HeadlessDeserializer>();   // Application.Properties / SavePropertiesAsync
         }
 
         /// <summary>Plays the renderers' part for an application: every element put on screen is enabled (so a
@@ -126,12 +125,5 @@ namespace Headless
     sealed class HeadlessSystemResources : ISystemResourcesProvider
     {
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
-    }
-
-    sealed class HeadlessDeserializer : IDeserializer   // in-memory Application.Properties store
-    {
-        static IDictionary<string, object> _saved = new Dictionary<string, object>();
-        public Task<IDictionary<string, object>> DeserializePropertiesAsync() => Task.FromResult<IDictionary<string, object>>(new Dictionary<string, object>(_saved));
-        public Task SerializePropertiesAsync(IDictionary<string, object> properties) { _saved = new Dictionary<string, object>(properties); return Task.CompletedTask; }
     }
 }

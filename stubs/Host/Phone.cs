@@ -29,7 +29,7 @@ namespace Headless
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("ru-RU");
             Dispatcher = new MainThreadDispatcher();
             HeadlessForms.Init(Dispatcher, Device.Android);
-            HeadlessEssentials.Install(Dispatcher);
+            HeadlessEssentials.Install();
             HeadlessForms.OpenUriHandler = uri => Acr.UserDialogs.UserDialogs.Show("[open] " + uri);
             var ready = new ManualResetEventSlim();
             new Thread(() => Dispatcher.Run(() => { ready.Set(); return new TaskCompletionSource<bool>().Task; })) { IsBackground = true, Name = "UI" }.Start();

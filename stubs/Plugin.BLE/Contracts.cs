@@ -93,8 +93,8 @@ namespace Plugin.BLE.Abstractions.Exceptions
 namespace Plugin.BLE.Abstractions
 {
     [Flags]
-    public enum CharacteristicPropertyType { Read = 2, WriteWithoutResponse = 4, Write = 8, Notify = 16, Indicate = 32 }
-    public enum ScanMode { Passive, LowPower, Balanced, LowLatency }
-    public enum BluetoothState { Unknown, On, Off }
+    public enum CharacteristicPropertyType { Write = 8, Indicate = 32 }
+    public enum ScanMode { LowPower = 1 }
+    public enum BluetoothState { On = 1 }
     public struct ConnectParameters { }
 }

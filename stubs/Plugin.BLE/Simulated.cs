@@ -112,7 +112,6 @@ namespace Plugin.BLE
         public string Name { get; }
         public int Rssi { get; }
         public IReadOnlyList<GattService> Services { get; }
-        public event Action Disconnected;
 
         public Task<IReadOnlyList<IService>> GetServicesAsync(CancellationToken cancellationToken = default) =>
             Task.FromResult<IReadOnlyList<IService>>(Services.ToList<IService>());
@@ -120,7 +119,6 @@ namespace Plugin.BLE
         internal void OnDisconnected()
         {
             foreach (var c in Services.SelectMany(s => s.Characteristics)) c.Subscribed = false;
-            Disconnected?.Invoke();
         }
         public void Dispose() { }
     }
