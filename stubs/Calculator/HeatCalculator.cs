@@ -236,8 +236,7 @@ namespace Calculator
         void Store(byte[] data, byte[] table)
         {
             Array.Copy(data, table, Math.Min(data.Length, table.Length));
-            var status = Read<Structures.StatusTable>(Status);
-            DeviceFile.ToBytes(DateTime.Now).CopyTo(Status, (int)Marshal.OffsetOf<Structures.StatusTable>(nameof(status.LastModDateTime)));
+            DeviceFile.ToBytes(DateTime.Now).CopyTo(Status, (int)Marshal.OffsetOf<Structures.StatusTable>(nameof(Structures.StatusTable.LastModDateTime)));
         }
 
         byte[] AddPodSystem(byte[] data, out byte result)
