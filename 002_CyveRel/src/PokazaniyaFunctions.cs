@@ -142,7 +142,7 @@ namespace CyveRel
 
         static void Add(List<PokazaniyaListViewModel> list, string group, string name, float value, string razdelitel, string ed)
         {
-            list.Add(new PokazaniyaListViewModel { GroupName = group, Name = name, Value = value.ToString("0.###", CultureInfo.InvariantCulture).Replace(".", razdelitel), ValueED = ed });
+            list.Add(new PokazaniyaListViewModel { GroupName = group, Name = name, Value = value.ToString("R", CultureInfo.InvariantCulture).Replace(".", razdelitel), ValueED = ed });
         }
     }
 }

@@ -71,7 +71,7 @@ namespace CymeZo
             Device.BeginInvokeOnMainThread(() =>
             {
                 App.userDialogs.Alert("Соединение прервано!", "Ошибка связи", "Ок");
-                Application.Current.MainPage = App.loginPage;
+                Application.Current.MainPage = new NavigationPage(App.loginPage);
                 // Losing the link always returns to the login page and starts scanning again, so
                 // the user can pick a device anew.
                 App.loginPage.StartScanDevice();
@@ -84,7 +84,7 @@ namespace CymeZo
             App.ModuleClass = null;
             Device.BeginInvokeOnMainThread(() =>
             {
-                Application.Current.MainPage = App.loginPage;
+                Application.Current.MainPage = new NavigationPage(App.loginPage);
                 App.loginPage.StartScanDevice();
             });
         }

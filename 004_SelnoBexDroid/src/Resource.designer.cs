@@ -3,6 +3,8 @@
 namespace SelnoBex.Droid {
 	/// <summary>
 	/// All static accessors to all resources in this component
+	///  Этот класс был обновлен вспомогательным средством Xamarin.Android. 
+    ///  *** НЕ МЕНЯЙТЕ И НЕ УДАЛЯЙТЕ БЕЗ КРАЙНЕЙ НЕОБХОДИМОСТИ! ***
 	/// </summary>
 	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
 	public partial class Resource {

@@ -1,6 +1,6 @@
 // Stand-in for the Acr.UserDialogs package (not served here): only the members the app calls.
 // Dialogs are shown as lines on the host's console; a confirm waits for the user's answer there
-// (the start program's "answer" command, or a test's own call of Answer).
+// (the start program's "yes" and "no" commands, or a test's own call of Answer).
 using System;
 using System.Collections.Concurrent;
 using System.Threading;

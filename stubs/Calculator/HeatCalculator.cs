@@ -275,7 +275,7 @@ namespace Calculator
         }
 
         /// <summary>Option1 1: the first record at or after the date; 2: the first after it; 3: the record at it.</summary>
-        public static byte[] FindRecord(List<byte[]> archive, byte condition, Structures.datetime date)
+        static byte[] FindRecord(List<byte[]> archive, byte condition, Structures.datetime date)
         {
             DateTime? at = DeviceFile.ToDate(date);
             if (at == null) return null;

@@ -11,8 +11,8 @@ namespace Headless
     /// prefixes; the public API and its shared logic (e.g. VersionTracking) run unchanged on top.</summary>
     public static class HeadlessEssentials
     {
-        public static string Version = "1.0.0", Build = "1", Name = "XfApp", PackageName = "com.example.xfapp";
-        static readonly ConcurrentDictionary<string, object> Store = new ConcurrentDictionary<string, object>();
+        public static string Version = "1.0.0", Build = "1", PackageName = "com.example.xfapp";
+        static readonly ConcurrentDictionary<string, string> Store = new ConcurrentDictionary<string, string>();
         static Harmony H;
 
         public static void Install()
@@ -20,33 +20,26 @@ namespace Headless
             H = new Harmony("headless.essentials");
             Patch("AppInfo", "PlatformGetVersionString", nameof(VersionString));
             Patch("AppInfo", "PlatformGetBuild", nameof(BuildString));
-            Patch("AppInfo", "PlatformGetName", nameof(AppName));
             Patch("AppInfo", "PlatformGetPackageName", nameof(Package));
             Patch("Launcher", "PlatformOpenAsync", nameof(OpenAsync), typeof(Uri));
             Patch("Share", "PlatformRequestAsync", nameof(ShareFiles), typeof(Xamarin.Essentials.ShareMultipleFilesRequest));
             Patch("Preferences", "PlatformContainsKey", nameof(ContainsKey));
-            Patch("Preferences", "PlatformRemove", nameof(Remove));
-            Patch("Preferences", "PlatformClear", nameof(Clear));
-            Pref<bool>.Install(); Pref<int>.Install(); Pref<long>.Install(); Pref<double>.Install(); Pref<float>.Install();
             // PlatformGet<string> shares canonical code with every reference-type T, and Harmony's patch of the
             // closed MethodInfo is not hit through Get<__Canon>: patch the public string overloads instead.
-            Patch("Preferences", "Get", typeof(Pref<string>), "Get", null, typeof(string), typeof(string), typeof(string));
-            Patch("Preferences", "Set", typeof(Pref<string>), "Set", null, typeof(string), typeof(string), typeof(string));
+            Patch("Preferences", "Get", nameof(GetString), typeof(string), typeof(string), typeof(string));
+            Patch("Preferences", "Set", nameof(SetString), typeof(string), typeof(string), typeof(string));
         }
 
-        static void Patch(string type, string method, string prefix, params Type[] args) => Patch(type, method, typeof(HeadlessEssentials), prefix, null, args);
-        static void Patch(string type, string method, Type host, string prefix, Type generic, params Type[] args)
+        static void Patch(string type, string method, string prefix, params Type[] args)
         {
             var t = typeof(Xamarin.Essentials.MainThread).Assembly.GetType("Xamarin.Essentials." + type, true);
             var m = AccessTools.Method(t, method, args.Length == 0 ? null : args) ?? throw new MissingMethodException(type, method);
-            if (generic != null) m = m.MakeGenericMethod(generic);
-            H.Patch(m, prefix: new HarmonyMethod(AccessTools.Method(host, prefix)));
+            H.Patch(m, prefix: new HarmonyMethod(AccessTools.Method(typeof(HeadlessEssentials), prefix)));
         }
 
         // Prefixes: parameter names must match the originals; return false = skip the throwing original.
         static bool VersionString(ref string __result) { __result = Version; return false; }
         static bool BuildString(ref string __result) { __result = Build; return false; }
-        static bool AppName(ref string __result) { __result = Name; return false; }
         static bool Package(ref string __result) { __result = PackageName; return false; }
         static bool OpenAsync(Uri uri, ref Task __result) { HeadlessForms.OpenUriHandler?.Invoke(uri); __result = Task.CompletedTask; return false; }
         static bool ShareFiles(Xamarin.Essentials.ShareMultipleFilesRequest request, ref Task __result)
@@ -57,20 +50,10 @@ namespace Headless
         }
         static string K(string key, string sharedName) => (sharedName ?? "") + "\u0001" + key;
         static bool ContainsKey(string key, string sharedName, ref bool __result) { __result = Store.ContainsKey(K(key, sharedName)); return false; }
-        static bool Remove(string key, string sharedName) { Store.TryRemove(K(key, sharedName), out _); return false; }
-        static bool Clear(string sharedName) { foreach (var k in Store.Keys) if (k.StartsWith((sharedName ?? "") + "\u0001")) Store.TryRemove(k, out _); return false; }
 
-        static class Pref<T>   // PlatformGet<T>/PlatformSet<T> are generic: patch each instantiation Preferences uses
-        {
-            public static void Install()
-            {
-                Patch("Preferences", "PlatformGet", typeof(Pref<T>), nameof(Get), typeof(T));
-                Patch("Preferences", "PlatformSet", typeof(Pref<T>), nameof(Set), typeof(T));
-            }
-            internal static bool Get(string key, T defaultValue, string sharedName, ref T __result)
-            { __result = Store.TryGetValue(K(key, sharedName), out var v) && v is T t ? t : defaultValue; return false; }
-            internal static bool Set(string key, T value, string sharedName)
-            { if (value == null) Store.TryRemove(K(key, sharedName), out _); else Store[K(key, sharedName)] = value; return false; }
-        }
+        static bool GetString(string key, string defaultValue, string sharedName, ref string __result)
+        { __result = Store.TryGetValue(K(key, sharedName), out var v) ? v : defaultValue; return false; }
+        static bool SetString(string key, string value, string sharedName)
+        { if (value == null) Store.TryRemove(K(key, sharedName), out _); else Store[K(key, sharedName)] = value; return false; }
     }
 }

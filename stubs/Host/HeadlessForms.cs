@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net.Http;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -14,12 +13,10 @@ namespace Headless
     /// <summary>What a platform's Forms.Init() would do, minus renderers.</summary>
     public static class HeadlessForms
     {
-        public static MainThreadDispatcher Dispatcher { get; private set; }
         public static Action<Uri> OpenUriHandler { get; set; }   // Device.OpenUri lands here
 
         public static void Init(MainThreadDispatcher dispatcher, string runtimePlatform = "Headless")
         {
-            Dispatcher = dispatcher;
             Device.PlatformServices = new HeadlessPlatformServices(dispatcher, runtimePlatform);
             Device.Info = new HeadlessDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
@@ -77,7 +74,7 @@ namespace Headless
         public bool IsInvokeRequired => !_d.IsMainThread;
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
         public void BeginInvokeOnMainThread(Action action) => _d.Post(action);
-        public Ticker CreateTicker() => new HeadlessTicker(_d);
+        public Ticker CreateTicker() => throw new NotSupportedException("no animations in the headless host");
         public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
         public string GetHash(string input) => input.GetHashCode().ToString("x8");   // image-cache key; avoids OpenSSL
         public string GetMD5Hash(string input) => GetHash(input);
@@ -96,23 +93,13 @@ namespace Headless
             }
         }
         public Color GetNamedColor(string name) => Color.Default;
-        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken ct) => Http.GetStreamAsync(uri, ct);
-        static readonly HttpClient Http = new HttpClient();
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken ct) => throw new NotSupportedException("no network images in the headless host");
         public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("no isolated storage in the headless host");
         public void OpenUriAction(Uri uri) => HeadlessForms.OpenUriHandler?.Invoke(uri);
         public void QuitApplication() { }
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(0, 0));
         public void StartTimer(TimeSpan interval, Func<bool> callback) =>
             _d.Post(async () => { do await Task.Delay(interval); while (callback()); });   // ticks on the main thread
-    }
-
-    sealed class HeadlessTicker : Ticker
-    {
-        readonly MainThreadDispatcher _d;
-        Timer _timer;
-        public HeadlessTicker(MainThreadDispatcher d) { _d = d; }
-        protected override void EnableTimer() => _timer = new Timer(_ => _d.Post(() => SendSignals()), null, 16, 16);
-        protected override void DisableTimer() { _timer?.Dispose(); _timer = null; }
     }
 
     sealed class HeadlessDeviceInfo : DeviceInfo

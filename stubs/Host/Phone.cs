@@ -16,7 +16,6 @@ namespace Headless
     {
         public static MainThreadDispatcher Dispatcher { get; private set; }
         public readonly BluetoothLE Radio = new BluetoothLE();
-        public CymeZo.App App { get; private set; }
         public readonly string AppFolder, DownloadsFolder;
         /// <summary>What the share sheet was asked to share (the last file's path).</summary>
         public static string Shared;
@@ -51,9 +50,9 @@ namespace Headless
             string privacyPolicyText = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", "PrivacyPolicy.txt"));
             Dispatcher.Send(_ =>
             {
-                App = new CymeZo.App(Radio, AppFolder, DownloadsFolder, privacyPolicyText);
-                Application.Current = App;
-                HeadlessForms.AttachApp(App);
+                var app = new CymeZo.App(Radio, AppFolder, DownloadsFolder, privacyPolicyText);
+                Application.Current = app;
+                HeadlessForms.AttachApp(app);
             }, null);
         }
 

@@ -102,7 +102,7 @@ namespace Headless
                     else if (!string.IsNullOrWhiteSpace(label.Text)) Line(indent + label.Text);
                     return;
                 case Entry entry:
-                    Add("[entry] ", (entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text) + Mark(entry), null, v => entry.Text = v, entry.IsEnabled, indent);
+                    Add("[entry] ", entry.Text + Mark(entry), null, v => entry.Text = v, entry.IsEnabled, indent);
                     return;
                 case Picker picker:
                     Add("[picker] ", (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "") + Mark(picker) + "  (" + string.Join(" | ", picker.Items) + ")",
@@ -166,8 +166,7 @@ namespace Headless
             // A row keeps its cell, as on screen, so what the user typed stays in it.
             if (!cells.TryGetValue(row, out ViewCell cell))
             {
-                var template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(row, list) : list.ItemTemplate;
-                cell = template?.CreateContent() as ViewCell;
+                cell = list.ItemTemplate?.CreateContent() as ViewCell;
                 if (cell == null) { Line(indent + row); return; }
                 cell.BindingContext = row;
                 cell.Parent = list;

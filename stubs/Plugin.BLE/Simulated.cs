@@ -12,11 +12,6 @@ using Plugin.BLE.Abstractions.Exceptions;
 
 namespace Plugin.BLE
 {
-    public static class CrossBluetoothLE
-    {
-        public static IBluetoothLE Current { get; } = new BluetoothLE();
-    }
-
     public class BluetoothLE : IBluetoothLE
     {
         public IAdapter Adapter { get; } = new Adapter();

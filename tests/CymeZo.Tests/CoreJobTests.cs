@@ -42,6 +42,7 @@ namespace CymeZo.Tests
             Do("tap Отключиться от устройства");
             WaitFor(() => Screen.CurrentPage == App.loginPage && Show().Contains("Идет поиск..."), "the login page scanning again");
             Assert.Empty(phone.Radio.Adapter.ConnectedDevices);
+            AboutOpensAndCloses("after the disconnect");
 
             var v31 = Device("v31.txt");
             v31.PutOnAir((Plugin.BLE.Adapter)phone.Radio.Adapter);
@@ -98,11 +99,21 @@ namespace CymeZo.Tests
 
             v30.LoseLink();
             WaitFor(() => Dialog("[alert] Ошибка связи: Соединение прервано!") && Screen.CurrentPage == App.loginPage, "the lost link alert");
+            AboutOpensAndCloses("after the lost link");
 
             phone.Radio.Adapter.StopScanningForDevicesAsync().Wait();
             WaitFor(() => Show().Contains("Поиск устройств"), "the scan to end");
             Do("tap Поиск устройств");
             Connect(v30);
+        }
+
+        /// <summary>The login page shown again when the link ends pushes the About page as at start; back returns to it.</summary>
+        void AboutOpensAndCloses(string when)
+        {
+            Do("tap О программе");
+            WaitFor(() => Screen.CurrentPage is Views.AboutPage, "the about page " + when);
+            Phone.OnUI(() => App.loginPage.Navigation.PopAsync());
+            WaitFor(() => Screen.CurrentPage == App.loginPage, "the login page again");
         }
 
         [Fact]

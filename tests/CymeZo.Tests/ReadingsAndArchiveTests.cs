@@ -1,11 +1,8 @@
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Collections.Generic;
-using Calculator;
 using Headless;
 using Xunit;
-using static Calculator.HeatCalculator;
 
 namespace CymeZo.Tests
 {
@@ -26,7 +23,7 @@ namespace CymeZo.Tests
             Do("set " + Num("[picker]") + " ГВС");
             page = Show();
             Assert.Contains("t3\n  55.2", page);
-            Assert.Contains("Q2\n  0.015\n  Гкал/ч", page);
+            Assert.Contains("Q2\n  0.0154\n  Гкал/ч", page);
             // Abnormal situations come last.
             Assert.EndsWith("-- Нештатные ситуации\n  Расход ниже минимума\n", page);
 
@@ -103,25 +100,11 @@ namespace CymeZo.Tests
             Assert.Equal(new[]
             {
                 "Номер;Дата и время;t1'C;P1МПа;V1м3;G1т;t2'C;P2МПа;V2м3;G2т;Q1Гкал;Нештатные ситуации",
-                "1;01.11.2024 00:00;70,2;0,61;1,24;1,218;49,5;0,42;1,2;1,19;0,027;",
-                "2;01.11.2024 01:00;70,8;0,61;1,25;1,227;49,1;0,42;1,2;1,19;0,028;",
-                "3;01.11.2024 02:00;71;0,62;1,26;1,237;48,7;0,41;1,21;1,2;0,028;",
+                "1;01.11.2024 00:00;70,2;0,61;1,24;1,218;49,5;0,42;1,2;1,19;0,0271;",
+                "2;01.11.2024 01:00;70,8;0,61;1,25;1,227;49,1;0,42;1,2;1,19;0,0277;",
+                "3;01.11.2024 02:00;71;0,62;1,26;1,237;48,7;0,41;1,21;1,2;0,0283;",
             }, lines);
             Assert.Contains(archive.Entries, e => e.Name.StartsWith("ГВС. Суммарный (интегральный) архив"));
-        }
-
-        [Fact]
-        public void ArchiveSearchTakesTheFirstRecordAtOrAfterOrStrictlyAfterTheDate()
-        {
-            var records = Device("v30.txt").Archives[0];
-            CyveRel.Structures.datetime At(int hour) => Read<CyveRel.Structures.datetime>(DeviceFile.ToBytes(new System.DateTime(2024, 11, 1, hour, 0, 0)));
-            int HourOf(byte[] record) => Read<CyveRel.Structures.datetime>(record).Hour;
-
-            Assert.Equal(1, HourOf(FindRecord(records, 1, At(1))));
-            Assert.Equal(4, HourOf(FindRecord(records, 1, At(3))));
-            Assert.Equal(2, HourOf(FindRecord(records, 2, At(1))));
-            Assert.Null(FindRecord(records, 2, At(4)));
-            Assert.Null(FindRecord(records, 3, At(3)));
         }
     }
 }

@@ -344,11 +344,6 @@ namespace CyveRel.Views
         //Добавление подсистемы: собираем ее из выбранных формул и отправляем в вычислитель
         private async void Button_Clicked(object sender, EventArgs e)
         {
-            if (string.IsNullOrWhiteSpace(AlgoritmNameTextBox.Text) || AlgoritmCountChenalsBox.SelectedIndex < 0)
-            {
-                AppShell.userDialogs.Alert("Введите наименование и количество каналов подсистемы", "Подсистемы учета", "Ок");
-                return;
-            }
             Structures.LoadTable LoadTable = AppShell.LoadTable;
             Structures.PodSystemaYchetaTY podSystema = PodSystemaFromPage(LoadTable);
 
