@@ -1,7 +1,7 @@
 // Part of the stand-in for the Android host: the phone's screen and fingers, as a console. "show" prints the
 // current page (title, labels, entries, pickers, list rows, buttons, toolbar and flyout items), numbering what can
 // be touched; "tap TEXT|#N" taps it, "set #N VALUE" fills an entry or chooses in a picker, "yes"/"no" answer a
-// confirm, "quit" ends. Dialogs are printed as they come.
+// confirm, "back" is the phone's back button, "quit" ends. Dialogs are printed as they come.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -204,10 +204,18 @@ namespace Headless
                         control.Set(value);
                         return "";
                     }
+                case "back":
+                    {
+                        // The phone's back button: pops the page on top of the current navigation stack.
+                        INavigation navigation = CurrentPage?.Navigation;
+                        if (navigation == null || navigation.NavigationStack.Count < 2) return "nothing to go back to";
+                        navigation.PopAsync();
+                        return "";
+                    }
                 case "yes": case "no":
                     return Acr.UserDialogs.UserDialogs.Answer(verb == "yes") ? "" : "no question is open";
                 default:
-                    return "commands: show | tap TEXT|#N | set #N VALUE | yes | no | lose | quit";
+                    return "commands: show | tap TEXT|#N | set #N VALUE | back | yes | no | lose | quit";
             }
         }
 

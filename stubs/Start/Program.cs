@@ -27,6 +27,7 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
         foreach (var calculator in calculators.Where(c => phone.Radio.Adapter.ConnectedDevices.Contains(c.Peripheral))) calculator.LoseLink();
         continue;
     }
-    Console.Write(Phone.OnUI(() => screen.Do(line)));
+    string reply = Phone.OnUI(() => screen.Do(line));
+    if (reply != "") Console.WriteLine(reply.TrimEnd());
 }
 return 0;

@@ -362,7 +362,7 @@ namespace CyveRel.Views
             podSystema.FirstUsedNumberChenal.FixedElementField = LoadTable.CountUsedNumberChenal;
             podSystema.UseTemperatOkrSredu = (byte)AlgoritmUseTemperatOkrSredu.SelectedIndex;
             podSystema.QcharIndex = 0xFF;
-            CONVERTS.GetUniFixedBytesFromString(AlgoritmNameTextBox.Text, podSystema.Texts, 0, Structures.PodSystemTextLen);
+            CONVERTS.GetUniFixedBytesFromString(AlgoritmNameTextBox.Text ?? "", podSystema.Texts, 0, Structures.PodSystemTextLen);
 
             CheckBox[] checks = { AlgoritmAddsCheckBox1, AlgoritmAddsCheckBox2, AlgoritmAddsCheckBox3, AlgoritmAddsCheckBox4,
                                   AlgoritmQCheckBox1, AlgoritmQCheckBox2, AlgoritmQCheckBox3, AlgoritmQCheckBox4 };
