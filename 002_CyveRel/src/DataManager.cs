@@ -89,7 +89,7 @@ namespace CyveRel
                                 // Option1 echoes the subsystem index that was requested, so the
                                 // reply lands in the slot it belongs to. An index outside the
                                 // array throws, and the catch stops the chain without asking for
-                                // further subsystems.
+                                // further subsystems, closes the progress and tells the user.
                                 AppShell.PodSystemaYchetaTY[Option1] = (Structures.PodSystemaYchetaTY)CONVERTS.ByteToStructura(DataReceive, AppShell.PodSystemaYchetaTY[Option1]);
                                 // The counter is both the number already loaded and the index of
                                 // the next request, so it must be advanced before the comparison
@@ -106,6 +106,11 @@ namespace CyveRel
                             }
                             catch
                             {
+                                AppShell.ProgressBarShowPercent(100);
+                                Device.BeginInvokeOnMainThread(() =>
+                                {
+                                    AppShell.userDialogs.Alert("Ошибка загрузки алгоритмов учета", "Ошибка", "Ок");
+                                });
                                 break;
                             }
                         }

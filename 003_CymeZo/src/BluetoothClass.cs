@@ -234,8 +234,9 @@ namespace CymeZo
             ble.StateChanged += (s, e) => {  };
             // Scan stops on its own after 30 000 ms.
             ble.Adapter.ScanTimeout = 30 * 1000;
-            // A handler is added on every call and never removed, so calling StartScan repeatedly
-            // runs the caller's handler once per call for each advertisement.
+            // The caller's handler is taken off before it is added, so a repeated StartScan runs it
+            // once for each advertisement.
+            ble.Adapter.DeviceAdvertised -= Adapter_DeviceAdvertised;
             ble.Adapter.DeviceAdvertised += Adapter_DeviceAdvertised;
             ble.Adapter.DeviceDiscovered += (s, a) => { };
             ble.Adapter.ScanMode = ScanMode.LowPower;

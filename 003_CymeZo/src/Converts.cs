@@ -82,10 +82,9 @@ namespace CymeZo
         // Процедура преобразования символьной строки в фиксированный массив байт ANSI (со знаком)
         public unsafe void GetFixedBytesFromAnsiString(String str, sbyte* data, int MaxLenData)
         {
-            // Writes the whole string without a length check; a string longer than MaxLenData runs
-            // past the buffer.
+            // A string longer than MaxLenData is cut at the end of the buffer.
             int i = 0;
-            for (; i < str.Length; i++)
+            for (; i < str.Length && i < MaxLenData; i++)
             {
                 data[i] = (sbyte)(str[i]);
             }
@@ -139,10 +138,11 @@ namespace CymeZo
 
             UTF8Encoding encoding = new UTF8Encoding();
 
-            // Written from StartDataIndex; a UTF-8 form longer than MaxLenData is not cut off.
+            // Written from StartDataIndex; a UTF-8 form longer than MaxLenData is cut at the end of
+            // the region.
             Byte[] newStr = encoding.GetBytes(str);
             int i = 0;
-            for (; i < newStr.Length; i++)
+            for (; i < newStr.Length && i < MaxLenData; i++)
             {
                 data[i + StartDataIndex] = (Byte)newStr[i];
             }

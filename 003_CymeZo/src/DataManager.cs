@@ -110,9 +110,8 @@ namespace CymeZo
         {
             Structures.IdentificationTable id = App.IdentificationTable;
             string retstr = CONVERTS.GetStringFromFixedBytes(id.VersionESP32, Structures.VersionESP32_Len);
-            // LastIndexOf returns -1 when there is no dot, and Substring then throws; an empty
-            // version also throws.
-            return retstr.Substring(0, retstr.LastIndexOf('.'));
+            // A version with no dot (or an empty one) is returned whole, and no module takes it.
+            return retstr.LastIndexOf('.') < 0 ? retstr : retstr.Substring(0, retstr.LastIndexOf('.'));
         }
     }
 }

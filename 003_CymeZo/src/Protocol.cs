@@ -111,7 +111,8 @@ namespace CymeZo
         public DataPacketStruct PripareDataForRead(Byte[] DataReadArray, out int State)
         {
             //бежим в цикле по пришедшим данным
-            for (int i = 0; i < DataReadArray.Length; i++)
+            // The loop stops at a frame's end byte; bytes after it in the same chunk are dropped.
+            for (int i = 0; i < DataReadArray.Length && DataMemory.End != 0xEE; i++)
             {
                 // DataMemoryCount is the byte's place in the frame: 0 preamble, 1–2 length, 3–4
                 // command, 5–8 options, then data, CRC and end.
@@ -216,17 +217,17 @@ namespace CymeZo
                         }
                 }
                 
-                // Limits a long or garbled frame; the parse restarts, though DataInPacketCount is
-                // not cleared here.
+                // Limits a long or garbled frame; the parse restarts from the preamble with an
+                // empty data index.
                 if (DataMemoryCount > 1000)
                 {
                     DataMemoryCount = 0;
+                    DataInPacketCount = 0;
                     continue;
                 }
             }
 
-            // End is cleared right after, so a finished frame is reported once; bytes of the next
-            // frame in the same chunk stay held.
+            // End is cleared right after, so a finished frame is reported once.
             if (DataMemory.End == 0xEE)
             {
                 

@@ -114,9 +114,9 @@ namespace Headless
                 case TimePicker time:
                     Add("[time] ", time.Time.ToString(@"hh\:mm"), null, v =>
                     {
-                        // As the phone's time dialog: the time is set, then the picker gains and loses focus.
-                        time.Time = TimeSpan.Parse(v, CultureInfo.InvariantCulture);
+                        // As the phone's time dialog: the picker gains focus, the time is set, and it loses focus.
                         ((IVisualElementController)time).SetValueFromRenderer(IsFocusedKey, true);
+                        time.Time = TimeSpan.Parse(v, CultureInfo.InvariantCulture);
                         ((IVisualElementController)time).SetValueFromRenderer(IsFocusedKey, false);
                     }, time.IsEnabled, indent);
                     return;

@@ -59,6 +59,22 @@ namespace CymeZo.Tests
         }
 
         [Fact]
+        public void BytesAfterTheEndAndAnOverlongFrameLeaveTheNextFrameReadable()
+        {
+            byte[] frame = protocol.PripareDataForSend(new byte[] { 1, 2 }, 3, 0, 0, 0, 0);
+            var packet = protocol.PripareDataForRead(frame.Concat(frame.Take(5)).ToArray(), out int state);
+            Assert.Equal(Protocol.State_OK, state);
+            Assert.Equal(new byte[] { 1, 2 }, packet.Data);
+
+            // A frame longer than the parser takes is dropped.
+            protocol.PripareDataForRead(protocol.PripareDataForSend(new byte[995], 4, 0, 0, 0, 0), out state);
+            Assert.Equal(Protocol.State_NotReady, state);
+            packet = protocol.PripareDataForRead(frame, out state);
+            Assert.Equal(Protocol.State_OK, state);
+            Assert.Equal(new byte[] { 1, 2 }, packet.Data);
+        }
+
+        [Fact]
         public void WrongEndByteDropsTheFrame()
         {
             byte[] bad = protocol.PripareDataForSend(new byte[] { 10, 20 }, 3, 0, 0, 0, 0);

@@ -2,6 +2,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using Headless;
+using Plugin.BLE.Abstractions;
 using Xunit;
 
 namespace CymeZo.Tests
@@ -49,7 +50,10 @@ namespace CymeZo.Tests
         [Fact]
         public void ArchiveViewerStepsThroughRecordsWithinTheArchive()
         {
-            Connected();
+            var calculator = Device("v30.txt");
+            calculator.Apply("Mesyachnue", "2024-09-15 10:00:00 | Obemnui_rasxod=55");
+            StartPhone(calculator);
+            Connect(calculator);
             string page = Open("Архив / Просмотр", "Дата и время");
             Assert.Contains("[time] 04:00", page);
             Assert.Contains("01.11.2024 04:00", page);
@@ -68,6 +72,11 @@ namespace CymeZo.Tests
 
             Do("set " + Num("Часовые") + " Месячные");
             WaitFor(() => Show().Contains("Дата и время\n  01.11.2024 00:00") && Show().Contains("V1\n  60\n  м3"), "the monthly record");
+            // Month steps reach the first month, whose record is not dated the first.
+            Do("tap Месяц -");
+            WaitFor(() => Show().Contains("Дата и время\n  01.10.2024 00:00"), "the month before");
+            Do("tap Месяц -");
+            WaitFor(() => Show().Contains("Дата и время\n  15.09.2024 10:00"), "the first monthly record");
         }
 
         [Fact]
@@ -83,7 +92,7 @@ namespace CymeZo.Tests
         [Fact]
         public void ArchiveDownloadWritesACsvPerSubsystemAndArchiveZipsAndSharesThem()
         {
-            Connected();
+            var calculator = Connected();
             Open("Архив / Загрузка", "Загрузить и сохранить в файл");
             Do("tap " + Num("[ ]"));   // hourly
             Do("tap " + Num("[ ]", 3));   // summary
@@ -105,6 +114,11 @@ namespace CymeZo.Tests
                 "3;01.11.2024 02:00;71;0,62;1,26;1,237;48,7;0,41;1,21;1,2;0,0283;",
             }, lines);
             Assert.Contains(archive.Entries, e => e.Name.StartsWith("ГВС. Суммарный (интегральный) архив"));
+
+            // A calculator that stops answering ends the download with an error.
+            calculator.Peripheral.Services[0].Characteristics.First(c => c.Properties == CharacteristicPropertyType.Indicate).StopUpdatesAsync();
+            Do("tap Загрузить и сохранить в файл");
+            WaitFor(() => Dialog("[alert] Ошибка: Ошибка в базе данных. Часовые данные не корректны"), "the error");
         }
     }
 }

@@ -27,8 +27,11 @@ namespace CymeZo.Tests
             WaitFor(() => Dialog("[toast] Настройки успешно установлены") && Show().Contains("[picker] 5 мин"), "the stored table shown");
 
             Do("set " + Num("127.0.0.1") + " 10.1.2.3");
+            // A login longer than its 12 bytes is cut there and leaves the password as it was.
+            Do("set " + Num("meter10125") + " meter10125-north");
             Do("tap " + Num("Сохранить изм.", 2));
             WaitFor(() => Text(calculator.NSOptions, "INF_IP", 28) == "10.1.2.3", "the server address stored");
+            Assert.Equal("meter10125-n", Text(calculator.NSOptions, "INF_Login", 12));
             Assert.Equal("secret", Text(calculator.NSOptions, "INF_Password", 12));
         }
 

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using Calculator;
 using Xunit;
 using Cmd = CyveRel.AppShell.CommandCodes;
@@ -26,6 +27,16 @@ namespace CymeZo.Tests
 
             Do("tap Очистить");
             Assert.DoesNotContain("CONNECT OK", Show());
+
+            LeaveFromThePage();
+        }
+
+        /// <summary>Disconnects while the page polls its terminal: the next tick finds the login page and does nothing.</summary>
+        void LeaveFromThePage()
+        {
+            Do("tap Отключиться от устройства");
+            Thread.Sleep(1000);
+            Assert.Contains("Сканирование устройств Bluetooth", Show());
         }
 
         [Fact]
@@ -70,6 +81,8 @@ namespace CymeZo.Tests
 
             Do("tap Остановить соединение");
             WaitFor(() => Show().Contains("TCP closed") && Show().Contains("( ) Подключен к серверу"), "the disconnection");
+
+            LeaveFromThePage();
         }
     }
 }

@@ -198,11 +198,14 @@ namespace BelmeZa.Models
             bool statePowerBool = DataStorage.Instance.ConnectedDelay.IsActive;
 
             DataStorage.Instance.StateOutput.bluePower = DataStorage.Instance.BLE.IsConnected;
+            // The change is taken before the new state is stored.
+            bool powerChanged = (statePowerBool != DataStorage.Instance.StateOutput.power);
             DataStorage.Instance.StateOutput.power = statePowerBool;
 
-            // Once counter_check_bluePow exceeds 5, the power state is pushed to the page again
-            // and the counter restarts. The tact and indicator checks are skipped for that pass.
-            if ( (statePowerBool != DataStorage.Instance.StateOutput.power) || (DataStorage.Instance.StateOutput.counter_check_bluePow > 5) )
+            // On a power change, or once counter_check_bluePow exceeds 5, the power state is
+            // pushed to the page again and the counter restarts. The tact and indicator checks
+            // are skipped for that pass.
+            if ( powerChanged || (DataStorage.Instance.StateOutput.counter_check_bluePow > 5) )
             {
                 DataStorage.Instance.StateOutput.counter_check_bluePow = 0;
                 AppShell.authPage.ChangeStateBluePow(!statePowerBool);                

@@ -79,11 +79,11 @@ namespace BelmeZa.Views
 
                 try
                 {
-                    // Only month and day are kept, so a fixed year is used for display. A stored
-                    // month or day that DateTime rejects, such as 29 February in a non-leap year,
-                    // throws here. Both pickers then keep their previous dates.
-                    StartHeatdate_Picker.Date = new DateTime(2014, loadTable.StartHeatdate.Month, loadTable.StartHeatdate.Day);
-                    EndHeatdate_Picker.Date = new DateTime(2014, loadTable.EndHeatdate.Month, loadTable.EndHeatdate.Day);
+                    // Only month and day are kept, so a fixed leap year is used for display and a
+                    // stored 29 February shows. A stored month or day that DateTime rejects throws
+                    // here. Both pickers then keep their previous dates.
+                    StartHeatdate_Picker.Date = new DateTime(2016, loadTable.StartHeatdate.Month, loadTable.StartHeatdate.Day);
+                    EndHeatdate_Picker.Date = new DateTime(2016, loadTable.EndHeatdate.Month, loadTable.EndHeatdate.Day);
                 }
                 catch (Exception) { }
 
@@ -191,8 +191,8 @@ namespace BelmeZa.Views
                 LoadTable.ActionsOnSwitchOffPitanie = (byte)ActionsOnSwitchOffPitanie_Picker.SelectedIndex;
             }
 
-            // The time is zeroed and the year pinned to 14 to match the fixed 2014 used for
-            // display. Only month and day come from the picker.
+            // The time is zeroed and the year pinned to 14, whatever year the pickers use. Only
+            // month and day come from the picker.
             LoadTable.StartHeatdate.Second = 0;
             LoadTable.StartHeatdate.Minute = 0;
             LoadTable.StartHeatdate.Hour = 0;

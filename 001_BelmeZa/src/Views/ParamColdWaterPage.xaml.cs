@@ -157,12 +157,14 @@ namespace BelmeZa.Views
         }
 
         /// <summary>
-        /// This handler runs on every property change of the picker, not only on selection, and
-        /// rebuilds the dependent controls each time. An item it does not recognise, including
-        /// null, leaves the controls unchanged.
+        /// This handler rebuilds the dependent controls when the picker gets a new list or a new
+        /// selection. An item it does not recognise, including null, leaves the controls unchanged.
         /// </summary>
         private void switch_TemperaturaColdWater_Picker_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            // Only a new list or a new choice rebuilds the controls below; focus and layout
+            // changes keep what the user has entered.
+            if (e.PropertyName != Picker.ItemsSourceProperty.PropertyName && e.PropertyName != Picker.SelectedItemProperty.PropertyName) return;
             Structures.LoadTable loadTable = AppShell.LoadTable;
             switch (switch_TemperaturaColdWater_Picker.SelectedItem as string)
             {
@@ -177,7 +179,7 @@ namespace BelmeZa.Views
                     break;
 
                 case "Исп. переменная":
-                    Peremen_TemperaturaColdWater_Picker.ItemsSource = TemperatureListOfPeremens;
+                    Peremen_TemperaturaColdWater_Picker.ItemsSource = new List<string>(TemperatureListOfPeremens);
                     // If the stored channel is not in the list, the variable picker is left with
                     // no selection, and saving then asks the user to choose a variable.
                     Peremen_TemperaturaColdWater_Picker.SelectedItem = "= t" + (loadTable.NumChenal_TemperaturaColdWater + 1).ToString();
@@ -208,6 +210,7 @@ namespace BelmeZa.Views
 
         private void switch_DavlenieColdWater_Picker_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            if (e.PropertyName != Picker.ItemsSourceProperty.PropertyName && e.PropertyName != Picker.SelectedItemProperty.PropertyName) return;
             Structures.LoadTable loadTable = AppShell.LoadTable;
             switch (switch_DavlenieColdWater_Picker.SelectedItem as string)
             {
@@ -222,7 +225,7 @@ namespace BelmeZa.Views
                     break;
 
                 case "Исп. переменная":
-                    Peremen_DavlenieColdWater_Picker.ItemsSource = DavlenieListOfPeremens;
+                    Peremen_DavlenieColdWater_Picker.ItemsSource = new List<string>(DavlenieListOfPeremens);
                     // If the stored channel is not in the list, the variable picker is left with
                     // no selection, and saving then asks the user to choose a variable.
                     Peremen_DavlenieColdWater_Picker.SelectedItem = "= P" + (loadTable.NumChenal_DavlenieColdWater + 1).ToString();
@@ -251,6 +254,7 @@ namespace BelmeZa.Views
 
         private void switch_RasxodColdWater_Picker_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            if (e.PropertyName != Picker.ItemsSourceProperty.PropertyName && e.PropertyName != Picker.SelectedItemProperty.PropertyName) return;
             Structures.LoadTable loadTable = AppShell.LoadTable;
             switch (switch_RasxodColdWater_Picker.SelectedItem as string)
             {
@@ -261,7 +265,7 @@ namespace BelmeZa.Views
                     break;
 
                 case "Исп. переменная":
-                    Peremen_RasxodColdWater_Picker.ItemsSource = RasxodListOfPeremens;
+                    Peremen_RasxodColdWater_Picker.ItemsSource = new List<string>(RasxodListOfPeremens);
                     // If the stored channel differs from the one free channel offered, the picker
                     // shows no selection until the user picks one.
                     Peremen_RasxodColdWater_Picker.SelectedItem = "= V" + (loadTable.NumChenal_RasxodColdWater + 1).ToString();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows.Input;
 using Xamarin.Forms;
 
@@ -127,10 +128,9 @@ namespace CyveRel.ViewModels
                 else
                 { Davlenie_P_max_color = Color.White; }
 
-                // The dot is swapped for a comma before parsing with the current culture, so "0.5"
-                // and "0,5" both parse only when that culture uses a comma decimal separator. A
-                // null value throws here.
-                if (!double.TryParse(value.Replace('.', ','), out var val))
+                // A comma is read as the decimal point whatever the phone's culture, so "0.5" and
+                // "0,5" both parse as one half. A null value throws here.
+                if (!double.TryParse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var val))
                 {
                     Davlenie_P_max_color = Color.Red;
                     // On failure the backing field keeps its last valid value, so the getter can
@@ -176,7 +176,7 @@ namespace CyveRel.ViewModels
                 else
                 { Davlenie_Io_color = Color.White; }
 
-                if (!double.TryParse(value.Replace('.', ','), out var val))
+                if (!double.TryParse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var val))
                 {
                     Davlenie_Io_color = Color.Red;
                     return;
@@ -219,7 +219,7 @@ namespace CyveRel.ViewModels
                 else
                 { Davlenie_Imax_color = Color.White; }
 
-                if (!double.TryParse(value.Replace('.', ','), out var val))
+                if (!double.TryParse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var val))
                 {
                     Davlenie_Imax_color = Color.Red;
                     return;
@@ -261,7 +261,7 @@ namespace CyveRel.ViewModels
                 else
                 { Davlenie_value_color = Color.White; }
 
-                if (!double.TryParse(value.Replace('.', ','), out var val))
+                if (!double.TryParse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var val))
                 {
                     Davlenie_value_color = Color.Red;
                     return;
@@ -304,7 +304,7 @@ namespace CyveRel.ViewModels
                 else
                 { Davlenie_value_ON_NS_color = Color.White; }
 
-                if (!double.TryParse(value.Replace('.', ','), out var val))
+                if (!double.TryParse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var val))
                 {
                     Davlenie_value_ON_NS_color = Color.Red;
                     return;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows.Input;
 using Xamarin.Forms;
 
@@ -106,9 +107,8 @@ namespace CyveRel.ViewModels
                 else
                 { Rasxod_Bimpulsa_color = Color.White; }
 
-                // Only a comma decimal separator in the current culture makes "2.5" parse; a null
-                // value throws.
-                if (!double.TryParse(value.Replace('.', ','), out var val))
+                // "2.5" and "2,5" both parse, whatever the phone's culture; a null value throws.
+                if (!double.TryParse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var val))
                 {
                     Rasxod_Bimpulsa_color = Color.Red;
                     return;
@@ -152,7 +152,7 @@ namespace CyveRel.ViewModels
                 else
                 { Rasxod_MinValue_color = Color.White; }
 
-                if (!double.TryParse(value.Replace('.', ','), out var val))
+                if (!double.TryParse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var val))
                 {
                     Rasxod_MinValue_color = Color.Red;
                     return;
@@ -195,7 +195,7 @@ namespace CyveRel.ViewModels
                 else
                 { Rasxod_PerValue_color = Color.White; }
 
-                if (!double.TryParse(value.Replace('.', ','), out var val))
+                if (!double.TryParse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var val))
                 {
                     Rasxod_PerValue_color = Color.Red;
                     return;
@@ -237,7 +237,7 @@ namespace CyveRel.ViewModels
                 else
                 { Rasxod_MaxValue_color = Color.White; }
 
-                if (!double.TryParse(value.Replace('.', ','), out var val))
+                if (!double.TryParse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var val))
                 {
                     Rasxod_MaxValue_color = Color.Red;
                     return;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows.Input;
 using Xamarin.Forms;
 
@@ -209,7 +210,7 @@ namespace CyveRel.ViewModels
                 else
                 { Temperatura_color = Color.White; }
 
-                if (!double.TryParse(value.Replace('.', ','), out var val))
+                if (!double.TryParse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var val))
                 {
                     Temperatura_color = Color.Red;
                     return;
@@ -252,7 +253,7 @@ namespace CyveRel.ViewModels
                 else
                 { Temperatura_MinValue_color = Color.White; }
 
-                if (!double.TryParse(value.Replace('.', ','), out var val))
+                if (!double.TryParse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var val))
                 {
                     Temperatura_MinValue_color = Color.Red;
                     return;
@@ -295,7 +296,7 @@ namespace CyveRel.ViewModels
                 else
                 { Temperatura_MaxValue_color = Color.White; }
 
-                if (!double.TryParse(value.Replace('.', ','), out var val))
+                if (!double.TryParse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var val))
                 {
                     Temperatura_MaxValue_color = Color.Red;
                     return;

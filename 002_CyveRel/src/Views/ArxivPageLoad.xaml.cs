@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Data;
 using System.IO;
 using System.IO.Compression;
+using System.Threading;
 using System.Threading.Tasks;
 using CyveRel.ViewModels;
 using Acr.UserDialogs;
@@ -24,9 +25,12 @@ namespace CyveRel.Views
 
         /// <summary>
         /// Set by LoadArxivData on an answer and cleared by AsyncReadArxiv after waiting. Together
-        /// they pair one request with one answer.
+        /// they pair one request with one answer. Volatile: it is set on the receive thread and
+        /// read in the wait loop.
         /// </summary>
-        bool IsReceiveArxivAnswer = false;
+        volatile bool IsReceiveArxivAnswer = false;
+        /// <summary>How long a read waits for the device's answer, in milliseconds.</summary>
+        const int ArxivAnswerTimeout = 5000;
         ushort ReceiveArxiv_Command;
         byte[] ReceiveArxiv_Data;
         byte ReceiveArxiv_Option1;
@@ -66,14 +70,11 @@ namespace CyveRel.Views
 
             // Wait here until LoadArxivData raises IsReceiveArxivAnswer from the receive path. The
             // request has already gone out on the line above, so an answer can only come after
-            // this point.
-            await Task.Run(() =>
+            // this point. No answer within ArxivAnswerTimeout fails the read.
+            if (!await Task.Run(() => SpinWait.SpinUntil(() => IsReceiveArxivAnswer, ArxivAnswerTimeout)))
             {
-                do
-                {
-                } while (!IsReceiveArxivAnswer);
-                return;
-            });
+                return false;
+            }
             // Reset the flag before any further request, so the next wait blocks until a new
             // answer arrives and does not pass on this one.
             IsReceiveArxivAnswer = false;

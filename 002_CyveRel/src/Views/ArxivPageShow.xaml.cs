@@ -164,18 +164,15 @@ namespace CyveRel.Views
                     OnTimePicker.IsVisible = true;
                     try
                     {
-                        // The monthly maximum is pinned to the first of its month, while the
-                        // minimum keeps the full stored date and time.
+                        // Both monthly bounds are pinned to the first of their month, so month
+                        // steps from the maximum reach the earliest month.
                         MaximumArxivDateTime = new DateTime(2000 + AppShell.StatusTable.EndMesyachnueMagazinZapDateTime.Year,
                                                             AppShell.StatusTable.EndMesyachnueMagazinZapDateTime.Month,
                                                             1, 0, 0, 0);
                         OnDatePicker.MaximumDate = MaximumArxivDateTime;
                         MinimumArxivDateTime = new DateTime(2000 + AppShell.StatusTable.StartMesyachnueMagazinZapDateTime.Year,
                                                             AppShell.StatusTable.StartMesyachnueMagazinZapDateTime.Month,
-                                                            AppShell.StatusTable.StartMesyachnueMagazinZapDateTime.Day,
-                                                            AppShell.StatusTable.StartMesyachnueMagazinZapDateTime.Hour,
-                                                            AppShell.StatusTable.StartMesyachnueMagazinZapDateTime.Minute,
-                                                            AppShell.StatusTable.StartMesyachnueMagazinZapDateTime.Second);
+                                                            1, 0, 0, 0);
                         OnDatePicker.MinimumDate = MinimumArxivDateTime;
                     }
                     catch
@@ -412,16 +409,18 @@ namespace CyveRel.Views
 
         private void OnTimePicker_Focused(object sender, FocusEventArgs e)
         {
-            // A time change is acted on when the time picker next gains focus: a changed value
-            // sets the hour of SetArxivDateTime and requests that record.
+            // A time changed since the last focus sets the hour of SetArxivDateTime and requests
+            // that record.
             if (TimePicker_StartValue!=OnTimePicker.Time)
             {
                 IsTimePickerInAction = false;
                 SetArxivDateTime = new DateTime(SetArxivDateTime.Year, SetArxivDateTime.Month, SetArxivDateTime.Day, OnTimePicker.Time.Hours, 0, 0);
                 ReadArxivPokazaniyaData();
             }
-            // Remembers the value shown now, so the next focus can detect a change.
+            // Remembers the value shown now; the hour chosen in the open picker is acted on when
+            // it closes.
             TimePicker_StartValue = OnTimePicker.Time;
+            IsTimePickerInAction = true;
         }
 
         private void OnTimePicker_Unfocused(object sender, FocusEventArgs e)
@@ -430,6 +429,8 @@ namespace CyveRel.Views
             {
                 IsTimePickerInAction = false;
                 TimePicker_StartValue = OnTimePicker.Time;
+                SetArxivDateTime = new DateTime(SetArxivDateTime.Year, SetArxivDateTime.Month, SetArxivDateTime.Day, OnTimePicker.Time.Hours, 0, 0);
+                ReadArxivPokazaniyaData();
             }
         }
     }

@@ -2,6 +2,7 @@ using CyveRel.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -62,11 +63,11 @@ namespace CyveRel.Views
         {
             Structures.LoadTable loadTable = AppShell.LoadTable;
             loadTable.Switch_davlenie[chenal] = (byte)model.Switch_davlenie;
-            loadTable.Davlenie_P_max[chenal] = float.Parse(model.Davlenie_P_max.Replace('.', ','));
-            loadTable.Davlenie_Io[chenal] = float.Parse(model.Davlenie_Io.Replace('.', ','));
-            loadTable.Davlenie_Imax[chenal] = float.Parse(model.Davlenie_Imax.Replace('.', ','));
-            loadTable.Davlenie_value[chenal] = float.Parse(model.Davlenie_value.Replace('.', ','));
-            loadTable.Davlenie_value_ON_NS[chenal] = float.Parse(model.Davlenie_value_ON_NS.Replace('.', ','));
+            loadTable.Davlenie_P_max[chenal] = float.Parse(model.Davlenie_P_max.Replace(',', '.'), CultureInfo.InvariantCulture);
+            loadTable.Davlenie_Io[chenal] = float.Parse(model.Davlenie_Io.Replace(',', '.'), CultureInfo.InvariantCulture);
+            loadTable.Davlenie_Imax[chenal] = float.Parse(model.Davlenie_Imax.Replace(',', '.'), CultureInfo.InvariantCulture);
+            loadTable.Davlenie_value[chenal] = float.Parse(model.Davlenie_value.Replace(',', '.'), CultureInfo.InvariantCulture);
+            loadTable.Davlenie_value_ON_NS[chenal] = float.Parse(model.Davlenie_value_ON_NS.Replace(',', '.'), CultureInfo.InvariantCulture);
             AppShell.LoadTable = loadTable;
             AppShell.dataManager.SaveLoadTableWithConfigString();
         }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using Acr.UserDialogs;
 using CyveRel.ViewModels;
 using Plugin.BLE.Abstractions.Contracts;
@@ -70,10 +71,10 @@ namespace CyveRel.Views
         {
             Structures.LoadTable loadTable = AppShell.LoadTable;
             loadTable.Switch_volume[chenal] = (byte)model.Switch_volume;
-            loadTable.Rasxod_Bimpulsa[chenal] = float.Parse(model.Rasxod_Bimpulsa.Replace('.', ','));
-            loadTable.Rasxod_MinValue[chenal] = float.Parse(model.Rasxod_MinValue.Replace('.', ','));
-            loadTable.Rasxod_PerValue[chenal] = float.Parse(model.Rasxod_PerValue.Replace('.', ','));
-            loadTable.Rasxod_MaxValue[chenal] = float.Parse(model.Rasxod_MaxValue.Replace('.', ','));
+            loadTable.Rasxod_Bimpulsa[chenal] = float.Parse(model.Rasxod_Bimpulsa.Replace(',', '.'), CultureInfo.InvariantCulture);
+            loadTable.Rasxod_MinValue[chenal] = float.Parse(model.Rasxod_MinValue.Replace(',', '.'), CultureInfo.InvariantCulture);
+            loadTable.Rasxod_PerValue[chenal] = float.Parse(model.Rasxod_PerValue.Replace(',', '.'), CultureInfo.InvariantCulture);
+            loadTable.Rasxod_MaxValue[chenal] = float.Parse(model.Rasxod_MaxValue.Replace(',', '.'), CultureInfo.InvariantCulture);
             AppShell.LoadTable = loadTable;
             AppShell.dataManager.SaveLoadTableWithConfigString();
         }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using CyveRel.ViewModels;
 using Xamarin.Forms;
 
@@ -63,9 +64,9 @@ namespace CyveRel.Views
             loadTable.Switch_temperatura[chenal] = (byte)model.Switch_temperatura;
             loadTable.Type_datchikov_temperatur[chenal] = (byte)model.Type_datchikov_temperatur;
             loadTable.Ro_datchikov_temperatur[chenal] = (byte)model.Ro_datchikov_temperatur;
-            loadTable.Temperatura_value[chenal] = float.Parse(model.Temperatura_value.Replace('.', ','));
-            loadTable.Temperatura_MinValue[chenal] = float.Parse(model.Temperatura_MinValue.Replace('.', ','));
-            loadTable.Temperatura_MaxValue[chenal] = float.Parse(model.Temperatura_MaxValue.Replace('.', ','));
+            loadTable.Temperatura_value[chenal] = float.Parse(model.Temperatura_value.Replace(',', '.'), CultureInfo.InvariantCulture);
+            loadTable.Temperatura_MinValue[chenal] = float.Parse(model.Temperatura_MinValue.Replace(',', '.'), CultureInfo.InvariantCulture);
+            loadTable.Temperatura_MaxValue[chenal] = float.Parse(model.Temperatura_MaxValue.Replace(',', '.'), CultureInfo.InvariantCulture);
             AppShell.LoadTable = loadTable;
             AppShell.dataManager.SaveLoadTableWithConfigString();
         }

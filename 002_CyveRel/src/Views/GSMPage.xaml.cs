@@ -64,7 +64,8 @@ namespace CyveRel.Views
             Device.BeginInvokeOnMainThread(() =>
             {
                 //если главное окно активно, тогда данные берем
-                if ((Shell.Current.CurrentPage == AppShell.gsmPage) == true)
+                // After a disconnect the main page is no Shell, and nothing is polled.
+                if ((Shell.Current?.CurrentPage == AppShell.gsmPage) == true)
                 {
                     // Only one pending command is handled per tick, in a fixed order: connect,
                     // then stop, then SMS. Each one returns before ReadLogGSM, so the log is not

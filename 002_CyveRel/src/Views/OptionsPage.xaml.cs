@@ -83,11 +83,11 @@ namespace CyveRel.Views
 
                 try
                 {
-                    // Only month and day are kept. 2014 is a fixed non-leap year, so a stored 29
-                    // February, or any invalid day, throws here and the empty catch leaves both
-                    // pickers unchanged.
-                    StartHeatdate_Picker.Date = new DateTime(2014, loadTable.StartHeatdate.Month, loadTable.StartHeatdate.Day);
-                    EndHeatdate_Picker.Date = new DateTime(2014, loadTable.EndHeatdate.Month, loadTable.EndHeatdate.Day);
+                    // Only month and day are kept. 2016 is a fixed leap year, so a stored 29
+                    // February shows; an invalid day or month throws here and the empty catch
+                    // leaves both pickers unchanged.
+                    StartHeatdate_Picker.Date = new DateTime(2016, loadTable.StartHeatdate.Month, loadTable.StartHeatdate.Day);
+                    EndHeatdate_Picker.Date = new DateTime(2016, loadTable.EndHeatdate.Month, loadTable.EndHeatdate.Day);
                 }
                 catch { }
 
@@ -187,8 +187,8 @@ namespace CyveRel.Views
             loadTable.StartHeatdate.Second = 0;
             loadTable.StartHeatdate.Minute = 0;
             loadTable.StartHeatdate.Hour = 0;
-            // The year is pinned to 14 to match the fixed 2014 the pickers display; the time
-            // fields are zeroed so only day and month carry meaning.
+            // The year is pinned to 14 whatever year the pickers use; the time fields are zeroed
+            // so only day and month carry meaning.
             loadTable.StartHeatdate.Day = (byte)StartHeatdate_Picker.Date.Day;
             loadTable.StartHeatdate.Month = (byte)StartHeatdate_Picker.Date.Month;
             loadTable.StartHeatdate.Year = 14;

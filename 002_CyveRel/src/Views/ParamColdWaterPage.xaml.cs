@@ -11,8 +11,8 @@ namespace CyveRel.Views
     public partial class ParamColdWaterPage : ContentPage
     {
         /// <summary>
-        /// These lists are reused as ItemsSource for the "Переменная" pickers. They are cleared and
-        /// refilled on each ShowColdWaterOptions call.
+        /// These lists are cleared and refilled on each ShowColdWaterOptions call; the "Переменная"
+        /// pickers get a copy of them as ItemsSource, so each refill reaches the picker.
         /// </summary>
         List<string> TemperatureListOfPeremens = new List<string>();
         List<string> DavlenieListOfPeremens = new List<string>();
@@ -167,11 +167,13 @@ namespace CyveRel.Views
         }
         private void switch_TemperaturaColdWater_Picker_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            // Only a new list or a new choice rebuilds the controls below; focus and layout
+            // changes keep what the user has entered.
+            if (e.PropertyName != Picker.ItemsSourceProperty.PropertyName && e.PropertyName != Picker.SelectedItemProperty.PropertyName) return;
             Structures.LoadTable loadTable = AppShell.LoadTable;
 
             // The labels checked here must match, character for character, the items set in
-            // ShowColdWaterOptions. PropertyChanged fires for every property, so this block runs
-            // again on each change, not only when the selection changes.
+            // ShowColdWaterOptions.
             switch (switch_TemperaturaColdWater_Picker.SelectedItem as string)
             {
                 case ("Не используется"):
@@ -204,7 +206,7 @@ namespace CyveRel.Views
 
                 case ("Исп. переменная"):
 
-                    Peremen_TemperaturaColdWater_Picker.ItemsSource = TemperatureListOfPeremens;
+                    Peremen_TemperaturaColdWater_Picker.ItemsSource = new List<string>(TemperatureListOfPeremens);
                     // The stored channel index is zero-based and the label is one-based, so index
                     // 2 is shown as "= t3". If that label is not in TemperatureListOfPeremens, the
                     // picker is left with no selection, and saving is blocked by the SelectedIndex
@@ -223,6 +225,7 @@ namespace CyveRel.Views
         }
         private void switch_DavlenieColdWater_Picker_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            if (e.PropertyName != Picker.ItemsSourceProperty.PropertyName && e.PropertyName != Picker.SelectedItemProperty.PropertyName) return;
             Structures.LoadTable loadTable = AppShell.LoadTable;
 
             switch (switch_DavlenieColdWater_Picker.SelectedItem as string)
@@ -255,7 +258,7 @@ namespace CyveRel.Views
 
                 case ("Исп. переменная"):
 
-                    Peremen_DavlenieColdWater_Picker.ItemsSource = DavlenieListOfPeremens;
+                    Peremen_DavlenieColdWater_Picker.ItemsSource = new List<string>(DavlenieListOfPeremens);
                     Peremen_DavlenieColdWater_Picker.SelectedItem = "= P" + (loadTable.NumChenal_DavlenieColdWater + 1).ToString();
                     Peremen_DavlenieColdWater_Picker.IsEnabled = true;
 
@@ -269,6 +272,7 @@ namespace CyveRel.Views
         }
         private void switch_RasxodColdWater_Picker_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            if (e.PropertyName != Picker.ItemsSourceProperty.PropertyName && e.PropertyName != Picker.SelectedItemProperty.PropertyName) return;
             Structures.LoadTable loadTable = AppShell.LoadTable;
 
             switch (switch_RasxodColdWater_Picker.SelectedItem as string)
@@ -283,7 +287,7 @@ namespace CyveRel.Views
 
                 case ("Исп. переменная"):
 
-                    Peremen_RasxodColdWater_Picker.ItemsSource = RasxodListOfPeremens;
+                    Peremen_RasxodColdWater_Picker.ItemsSource = new List<string>(RasxodListOfPeremens);
                     Peremen_RasxodColdWater_Picker.SelectedItem = "= V" + (loadTable.NumChenal_RasxodColdWater + 1).ToString();
                     Peremen_RasxodColdWater_Picker.IsEnabled = true;
 

@@ -47,9 +47,9 @@ namespace CyveRel.Views
             Device.BeginInvokeOnMainThread(()=>{
             
                 // Work runs only while this page is the visible Shell page. A tick that fires
-                // after navigating away does nothing, and the pending start or stop flag stays
-                // set.
-                if(Shell.Current.CurrentPage == AppShell.wifiPage)
+                // after navigating away, or after a disconnect, does nothing, and the pending
+                // start or stop flag stays set.
+                if(Shell.Current?.CurrentPage == AppShell.wifiPage)
                 {
                     // At most one action is taken per tick. A start request wins over a stop
                     // request, and the log is read only on a tick with no pending request.
@@ -101,8 +101,12 @@ namespace CyveRel.Views
                 {
                     WIFI_state_switch.IsChecked = true;
 
-                    MakeConnectionToServerButton.IsEnabled = false;
-                    MakeStopConnectionToServerButton.IsEnabled = true;
+                    // The same rule for a pending request holds with the module on.
+                    if(ISTerminal_MakeConnectionToServer == false && ISTerminal_MakeStopConnectionToServer == false)
+                    {
+                        MakeConnectionToServerButton.IsEnabled = false;
+                        MakeStopConnectionToServerButton.IsEnabled = true;
+                    }
                 }
                 
                 if(WIFIStatus.IsConnectedToSSID[0] == 1)
