@@ -111,7 +111,8 @@ namespace CymeZo
             Structures.IdentificationTable id = App.IdentificationTable;
             string retstr = CONVERTS.GetStringFromFixedBytes(id.VersionESP32, Structures.VersionESP32_Len);
             // A version with no dot (or an empty one) is returned whole, and no module takes it.
-            return retstr.LastIndexOf('.') < 0 ? retstr : retstr.Substring(0, retstr.LastIndexOf('.'));
+            int dot = retstr.LastIndexOf('.');
+            return dot < 0 ? retstr : retstr.Substring(0, dot);
         }
     }
 }

@@ -31,10 +31,16 @@ namespace SelnoBex.Droid
         // Only the generation of Bluetooth permissions that the running Android grants is
         // listed: the older ones below Android 12 (API 31), the newer scan/connect ones from it
         // on; location is included because BLE scanning needs it there.
-        if (Build.VERSION.SdkInt < BuildVersionCodes.S) _permissions.Add((Android.Manifest.Permission.Bluetooth, true));
-        if (Build.VERSION.SdkInt >= BuildVersionCodes.S) _permissions.Add((Android.Manifest.Permission.BluetoothScan, true));
-        if (Build.VERSION.SdkInt < BuildVersionCodes.S) _permissions.Add((Android.Manifest.Permission.BluetoothAdmin, true));
-        if (Build.VERSION.SdkInt >= BuildVersionCodes.S) _permissions.Add((Android.Manifest.Permission.BluetoothConnect, true));
+        if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
+        {
+          _permissions.Add((Android.Manifest.Permission.BluetoothScan, true));
+          _permissions.Add((Android.Manifest.Permission.BluetoothConnect, true));
+        }
+        else
+        {
+          _permissions.Add((Android.Manifest.Permission.Bluetooth, true));
+          _permissions.Add((Android.Manifest.Permission.BluetoothAdmin, true));
+        }
         _permissions.Add((Android.Manifest.Permission.AccessCoarseLocation, true));
         _permissions.Add((Android.Manifest.Permission.AccessFineLocation, true));
 
