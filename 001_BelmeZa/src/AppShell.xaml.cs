@@ -23,7 +23,7 @@ namespace BelmeZa
         public static DataEventHandler SendData;
 
         public delegate void CloseConnect();
-        public static CloseConnect сloseсonnect;
+        public static CloseConnect closeConnect;
 
         static private double ProgressBarDivide = 1;
         static private double ProgressBarCountDouble = 0;
@@ -78,7 +78,7 @@ namespace BelmeZa
             DirectoryDownloadsPath = DirectoryDownloadsPath_in;
 
             SendData = SendData_in;
-            сloseсonnect = closeConnect_in;
+            closeConnect = closeConnect_in;
 
             InitializeComponent();
             Routing.RegisterRoute(nameof(InfoPage), typeof(InfoPage));
@@ -148,7 +148,7 @@ namespace BelmeZa
 
         private void CloseConnect_OnMenuItemClicked(object sender, EventArgs e)
         {
-            сloseсonnect();
+            closeConnect();
         }
 
         private void AppClose_OnMenuItemClicked(object sender, EventArgs e)

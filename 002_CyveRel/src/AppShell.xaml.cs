@@ -70,7 +70,7 @@ namespace CyveRel
         public delegate System.Threading.Tasks.Task<bool> DataEventHandler(byte[] Data, UInt16 Command, byte Option1, byte Option2, byte Option3, byte Option4);//Шаблон события для отправки данных на сервер
         public static AppShell.DataEventHandler SendData;                       //Событие для отправки данных на сервер
         public delegate void CloseConnect();                                    //Шаблон события для закрытия соединения
-        public static AppShell.CloseConnect сloseсonnect; 
+        public static AppShell.CloseConnect closeConnect; 
         public static InfoPage infoPage;                                        //Информация о приборе
         public static TekyshiePage tekyshiePage;                                //Отображение текущих данных
         public static NacoplenPage nacoplenPage;                                //Отображение накопленных за неделю и месяц значений
@@ -121,7 +121,7 @@ namespace CyveRel
             // The send and disconnect handlers are stored before the UI is built, since pages and
             // the data manager call them through these static fields.
             SendData = SendData_in;
-            сloseсonnect = closeConnect_in;
+            closeConnect = closeConnect_in;
 
             InitializeComponent();
             // The first replies are taken for the info page while no page of this shell is shown
@@ -222,7 +222,7 @@ namespace CyveRel
         private void CloseConnect_OnMenuItemClicked(object sender, EventArgs e)
         {
             // Disconnecting is left to the handler passed in by the host.
-            сloseсonnect();    
+            closeConnect();    
         }
 
         private void AppClose_OnMenuItemClicked(object sender, EventArgs e)

@@ -26,7 +26,7 @@ namespace CymeZo
         public static Structures.IdentificationTable IdentificationTable;
         public static string ApplicationPath;                                   //Папка приложения
         public static string DirectoryDownloadsPath;                            //Папка загрузок
-        public static string PrivacyPolicyСontent;                              //Политика конфиденциальности (HTML)
+        public static string PrivacyPolicyContent;                              //Политика конфиденциальности (HTML)
 
         public App(IBluetoothLE ble, string applicationPath, string downloadsPath, string privacyPolicyText)
         {
@@ -34,7 +34,7 @@ namespace CymeZo
             Resources = new ResourceDictionary { { "Primary", Color.FromHex("#2196F3") } };
             ApplicationPath = applicationPath;
             DirectoryDownloadsPath = downloadsPath;
-            PrivacyPolicyСontent = privacyPolicyText;
+            PrivacyPolicyContent = privacyPolicyText;
             userDialogs = UserDialogs.Instance;
 
             // The login page scans as soon as it is created, so the link must exist first.

@@ -25,8 +25,8 @@ namespace CymeZo
         /// Static, so the read and write characteristics are shared by every instance;
         /// DisconnectDevice nulls both, and SendData after that cannot write.
         /// </summary>
-        static ICharacteristic СharacteristicsForRead;
-        static ICharacteristic СharacteristicsForWrite;
+        static ICharacteristic CharacteristicsForRead;
+        static ICharacteristic CharacteristicsForWrite;
         IDevice ConnectOndevice;
 
         /// <summary>
@@ -93,12 +93,12 @@ namespace CymeZo
         {
             // Updates are stopped and the handler removed before the characteristics are nulled,
             // so no late indication reaches a parser with no link.
-            await СharacteristicsForRead.StopUpdatesAsync();
-            СharacteristicsForRead.ValueUpdated -= СharacteristicsForRead_ValueUpdated;
-            СharacteristicsForRead.Service.Dispose();
-            СharacteristicsForRead = null;
-            СharacteristicsForWrite.Service.Dispose();
-            СharacteristicsForWrite = null;
+            await CharacteristicsForRead.StopUpdatesAsync();
+            CharacteristicsForRead.ValueUpdated -= CharacteristicsForRead_ValueUpdated;
+            CharacteristicsForRead.Service.Dispose();
+            CharacteristicsForRead = null;
+            CharacteristicsForWrite.Service.Dispose();
+            CharacteristicsForWrite = null;
             OurBLEservice.Dispose();
             OurBLEservice = null;
 
@@ -158,11 +158,11 @@ namespace CymeZo
                                 if (characteristics.Uuid.ToString().StartsWith(CHARACTERISTIC_UUID_TX) && (characteristics.Properties == CharacteristicPropertyType.Indicate))
                                 {
                                     IsHaveCharacteristicForRead = true;
-                                    СharacteristicsForRead = characteristics;
+                                    CharacteristicsForRead = characteristics;
                                     // Removing before adding keeps a repeated connect from
                                     // subscribing the handler twice and parsing each packet twice.
-                                    СharacteristicsForRead.ValueUpdated -= СharacteristicsForRead_ValueUpdated;
-                                    СharacteristicsForRead.ValueUpdated += СharacteristicsForRead_ValueUpdated;
+                                    CharacteristicsForRead.ValueUpdated -= CharacteristicsForRead_ValueUpdated;
+                                    CharacteristicsForRead.ValueUpdated += CharacteristicsForRead_ValueUpdated;
                                     //начиаем принимать данные
                                     await characteristics.StartUpdatesAsync();
                                 }
@@ -171,7 +171,7 @@ namespace CymeZo
                                 if (characteristics.Uuid.ToString().StartsWith(CHARACTERISTIC_UUID_RX) && (characteristics.Properties == CharacteristicPropertyType.Write))
                                 {
                                     IsHaveCharacteristicForWrite = true;
-                                    СharacteristicsForWrite = characteristics;
+                                    CharacteristicsForWrite = characteristics;
                                 }
                             }
                             // Only the matching service is checked for both characteristics; a
@@ -196,7 +196,7 @@ namespace CymeZo
             }
         }
 
-        async void СharacteristicsForRead_ValueUpdated(object sender, CharacteristicUpdatedEventArgs e)
+        async void CharacteristicsForRead_ValueUpdated(object sender, CharacteristicUpdatedEventArgs e)
         {
             var bytes = e.Characteristic.Value;
 
@@ -253,7 +253,7 @@ namespace CymeZo
              {
                  byte[] bytes = App.protocolData.PripareDataForSend(Data, Command, Option1, Option2, Option3, Option4);
 
-                 bool RETstatus = await СharacteristicsForWrite.WriteAsync(bytes);
+                 bool RETstatus = await CharacteristicsForWrite.WriteAsync(bytes);
                  res = RETstatus;
              });
 

@@ -7,7 +7,7 @@ namespace CymeZo.Views {
     public partial class AboutPage : ContentPage
     { 
         /// <summary>
-        /// Privacy policy HTML comes from App.PrivacyPolicyСontent and is shown in the embedded
+        /// Privacy policy HTML comes from App.PrivacyPolicyContent and is shown in the embedded
         /// webView.
         /// </summary>
         public AboutPage()
@@ -15,7 +15,7 @@ namespace CymeZo.Views {
             // Must run first, since webView is created by the XAML.
             InitializeComponent();
             HtmlWebViewSource webContent = new HtmlWebViewSource();
-            webContent.Html = App.PrivacyPolicyСontent;
+            webContent.Html = App.PrivacyPolicyContent;
             webView.Source = webContent;
 
         }
