@@ -74,7 +74,7 @@ namespace CyveRel
                             AppShell.AlgoritmsCountLoadedSystemTY = 0;
                             if (AppShell.LoadTable.CountPodSystemsYchetaTY != AppShell.AlgoritmsCountLoadedSystemTY)
                             {
-                                return await AppShell.SendData(null, (UInt16)AppShell.CommandCodes.ReadPostNum, (Byte)AppShell.AlgoritmsCountLoadedSystemTY, 0, 0, 0);//Загрузка алгоритмов
+                                return await AppShell.SendData(null, (UInt16)AppShell.CommandCodes.ReadPostNum, AppShell.AlgoritmsCountLoadedSystemTY, 0, 0, 0);//Загрузка алгоритмов
                             }
                             else
                             {
@@ -97,7 +97,7 @@ namespace CyveRel
                                 AppShell.AlgoritmsCountLoadedSystemTY++;
                                 if (AppShell.LoadTable.CountPodSystemsYchetaTY != AppShell.AlgoritmsCountLoadedSystemTY)
                                 {
-                                    return await AppShell.SendData(null, (UInt16)AppShell.CommandCodes.ReadPostNum, (Byte)AppShell.AlgoritmsCountLoadedSystemTY, 0, 0, 0);//Загрузка алгоритмов
+                                    return await AppShell.SendData(null, (UInt16)AppShell.CommandCodes.ReadPostNum, AppShell.AlgoritmsCountLoadedSystemTY, 0, 0, 0);//Загрузка алгоритмов
                                 }
                                 else
                                 {

@@ -229,8 +229,6 @@ namespace CymeZo
 
         public async Task StartScan(EventHandler<DeviceEventArgs>  Adapter_DeviceAdvertised)
         {
-            var state = ble.State;
-
             ble.StateChanged += (s, e) => {  };
             // Scan stops on its own after 30 000 ms.
             ble.Adapter.ScanTimeout = 30 * 1000;
@@ -253,8 +251,7 @@ namespace CymeZo
              {
                  byte[] bytes = App.protocolData.PripareDataForSend(Data, Command, Option1, Option2, Option3, Option4);
 
-                 bool RETstatus = await CharacteristicsForWrite.WriteAsync(bytes);
-                 res = RETstatus;
+                 res = await CharacteristicsForWrite.WriteAsync(bytes);
              });
 
             return res;

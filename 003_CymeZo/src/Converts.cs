@@ -127,7 +127,7 @@ namespace CymeZo
             Byte[] newStr = new Byte[bufferMAXLen];
             for (int i = 0; i < bufferMAXLen; i++)
             {
-                newStr[i] = (Byte)buffer[i];
+                newStr[i] = buffer[i];
             }
             return encoding.GetString(newStr);
         }
@@ -144,7 +144,7 @@ namespace CymeZo
             int i = 0;
             for (; i < newStr.Length && i < MaxLenData; i++)
             {
-                data[i + StartDataIndex] = (Byte)newStr[i];
+                data[i + StartDataIndex] = newStr[i];
             }
             //дополняем массив нулями
             for (; i < MaxLenData; i++)

@@ -61,22 +61,20 @@ namespace SelnoBex.Droid
       Xamarin.Essentials.Platform.Init(this, savedInstanceState);
       global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
       Acr.UserDialogs.UserDialogs.Init(this);
-      var _dlg = UserDialogs.Instance;
       // A refusal only shows a warning; startup continues and the app is loaded without Bluetooth
       // access.
       var _status = await Xamarin.Essentials.Permissions.RequestAsync<MyPermission>();
       if (_status != Xamarin.Essentials.PermissionStatus.Granted)
       {
-        _dlg.Alert("Нет доступа к Bluetooth, разрешите приложению доступ к местоположению и устройствам поблизости", "", "Ок");
+        UserDialogs.Instance.Alert("Нет доступа к Bluetooth, разрешите приложению доступ к местоположению и устройствам поблизости", "", "Ок");
       }
       var _ble = Plugin.BLE.CrossBluetoothLE.Current;
       var _executePath = GetExternalFilesDir(null).AbsolutePath;
       var _docsPath = System.IO.Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, Android.OS.Environment.DirectoryDownloads);
-      var _assets = this.Assets;
       string _privacyPolicyText;
       // Reading the asset throws if PrivacyPolicy.txt is not bundled, which stops the app from
       // loading.
-      using (var _reader = new StreamReader(_assets.Open("PrivacyPolicy.txt")))
+      using (var _reader = new StreamReader(Assets.Open("PrivacyPolicy.txt")))
       {
         _privacyPolicyText = _reader.ReadToEnd();
       }

@@ -10,7 +10,6 @@ namespace Plugin.BLE.Abstractions.Contracts
     public interface IBluetoothLE
     {
         IAdapter Adapter { get; }
-        BluetoothState State { get; }
         event EventHandler<BluetoothStateChangedArgs> StateChanged;
     }
 
@@ -95,6 +94,5 @@ namespace Plugin.BLE.Abstractions
     [Flags]
     public enum CharacteristicPropertyType { Write = 8, Indicate = 32 }
     public enum ScanMode { LowPower = 1 }
-    public enum BluetoothState { On = 1 }
     public struct ConnectParameters { }
 }

@@ -15,7 +15,6 @@ namespace Plugin.BLE
     public class BluetoothLE : IBluetoothLE
     {
         public IAdapter Adapter { get; } = new Adapter();
-        public BluetoothState State => BluetoothState.On;
         public event EventHandler<BluetoothStateChangedArgs> StateChanged;
     }
 

@@ -41,15 +41,12 @@ namespace BelmeZa.Models
                     text = text.Remove(0, index_start + 1);
                 }
 
-                dlina = text.Length;
-
                 // Only the first tab is removed; any later tabs stay in the text.
                 int index = text.IndexOf('\t');
                 if (index != -1)
                 {
                     text = text.Remove(index, 1);
                 }
-                dlina = text.Length;
 
                 // The lines are split here, before anything else is done with them. Each later
                 // line is expected to be a KEY_VALUE pair.
@@ -87,8 +84,6 @@ namespace BelmeZa.Models
                     }
 
                 }
-
-                int dlina_all = text.Length;
 
                 DataStorage.Instance.bluetoothBufer = text;
                 DataStorage.Instance.bluetoothString.Clear();
@@ -268,10 +263,6 @@ namespace BelmeZa.Models
             string text_rez = "";
 
             int pos = 0;
-
-            int count_zero = 0;
-
-            int length = text.Length;
 
             foreach (char c in text)
             {

@@ -211,8 +211,8 @@ namespace CyveRel.Views
             arxivDateTime.Year = (byte)(StartPeriodDate_Picker.Date.Year - 2000);
             arxivDateTime.Month = (byte)(StartPeriodDate_Picker.Date.Month);
             arxivDateTime.Day = (byte)(StartPeriodDate_Picker.Date.Day);
-            arxivDateTime.Minute = (byte)0;
-            arxivDateTime.Second = (byte)0;
+            arxivDateTime.Minute = 0;
+            arxivDateTime.Second = 0;
             if (Chasovue_CheckBox.IsChecked)
             {
                 // Hour is set only in this branch. The daily, monthly and summary requests reuse

@@ -218,8 +218,8 @@ namespace CyveRel.Views
             wishDate.Month = (byte)(SetArxivDateTime.Month);
             wishDate.Day = (byte)(SetArxivDateTime.Day);
             wishDate.Hour = (byte)(SetArxivDateTime.Hour);
-            wishDate.Minute = (byte)(0);
-            wishDate.Second = (byte)(0);
+            wishDate.Minute = 0;
+            wishDate.Second = 0;
             AppShell.dataManager.ReadArxivData(RazrezPicker.SelectedIndex, wishDate);
         }
 

@@ -42,37 +42,37 @@ namespace CyveRel.Views
                 // other stored value leaves the picker's selection as it was.
                 switch (loadTable.time_integrirov)
                 {
-                    case (ushort)5:
+                    case 5:
                         {
                             time_integrirov_Picker.SelectedIndex = 0;
                         }
                         break;
-                    case (ushort)10:
+                    case 10:
                         {
                             time_integrirov_Picker.SelectedIndex = 1;
                         }
                         break;
-                    case (ushort)30:
+                    case 30:
                         {
                             time_integrirov_Picker.SelectedIndex = 2;
                         }
                         break;
-                    case (ushort)60:
+                    case 60:
                         {
                             time_integrirov_Picker.SelectedIndex = 3;
                         }
                         break;
-                    case (ushort)120:
+                    case 120:
                         {
                             time_integrirov_Picker.SelectedIndex = 4;
                         }
                         break;
-                    case (ushort)300:
+                    case 300:
                         {
                             time_integrirov_Picker.SelectedIndex = 5;
                         }
                         break;
-                    case (ushort)600:
+                    case 600:
                         {
                             time_integrirov_Picker.SelectedIndex = 6;
                         }
@@ -147,37 +147,37 @@ namespace CyveRel.Views
             {
                 case 0:
                     {
-                        loadTable.time_integrirov = (ushort)5;
+                        loadTable.time_integrirov = 5;
                     }
                     break;
                 case 1:
                     {
-                        loadTable.time_integrirov = (ushort)10;
+                        loadTable.time_integrirov = 10;
                     }
                     break;
                 case 2:
                     {
-                        loadTable.time_integrirov = (ushort)30;
+                        loadTable.time_integrirov = 30;
                     }
                     break;
                 case 3:
                     {
-                        loadTable.time_integrirov = (ushort)60;
+                        loadTable.time_integrirov = 60;
                     }
                     break;
                 case 4:
                     {
-                        loadTable.time_integrirov = (ushort)120;
+                        loadTable.time_integrirov = 120;
                     }
                     break;
                 case 5:
                     {
-                        loadTable.time_integrirov = (ushort)300;
+                        loadTable.time_integrirov = 300;
                     }
                     break;
                 case 6:
                     {
-                        loadTable.time_integrirov = (ushort)600;
+                        loadTable.time_integrirov = 600;
                     }
                     break;
             }

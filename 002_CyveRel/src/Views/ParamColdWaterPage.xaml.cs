@@ -52,7 +52,7 @@ namespace CyveRel.Views
                     // Only subsystems with exactly one channel add an entry, labelled by
                     // FirstUsedNumberChenal + 1. The pressure loop below uses the same rule, so
                     // both lists come from the same subsystems.
-                    if (podSystemaYchetaTY.CountChenals.FixedElementField == (byte)1)
+                    if (podSystemaYchetaTY.CountChenals.FixedElementField == 1)
                     {
                         TemperatureListOfPeremens.Add("= t" + (podSystemaYchetaTY.FirstUsedNumberChenal.FixedElementField + 1).ToString());
                     }
@@ -98,7 +98,7 @@ namespace CyveRel.Views
                 {
                     Structures.PodSystemaYchetaTY podSystemaYchetaTY = AppShell.PodSystemaYchetaTY[i];
 
-                    if (podSystemaYchetaTY.CountChenals.FixedElementField == (byte)1)
+                    if (podSystemaYchetaTY.CountChenals.FixedElementField == 1)
                     {
                         DavlenieListOfPeremens.Add("= P" + (podSystemaYchetaTY.FirstUsedNumberChenal.FixedElementField + 1).ToString());
                     }
