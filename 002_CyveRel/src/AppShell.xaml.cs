@@ -206,8 +206,8 @@ namespace CyveRel
             // ProgressBarIncrement and ProgressBarShowPercent.
             ProgressBarForLoadData = userDialogs.Progress("Загрузка");
 
-            // Command 1 with all options zero starts the first-connection polling.
-            await SendData(null, 1, 0, 0, 0, 0);//Запускаем опрашивалку первого подключения
+            // NewConnection with all options zero starts the first-connection polling.
+            await SendData(null, (UInt16)CommandCodes.NewConnection, 0, 0, 0, 0);//Запускаем опрашивалку первого подключения
         }
 
         //Эта процедура вызывается при получении новых данных и отправляет их на обработку

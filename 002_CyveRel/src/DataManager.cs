@@ -686,11 +686,11 @@ namespace CyveRel
             }
         }
         /// <summary>
-        /// Overload that reads with parameter 1.
+        /// Overload that reads with MoreOrEqual.
         /// </summary>
         public void ReadArxivData(int typeData, Structures.datetime ArxivDateTime)
         {
-            ReadArxivData(typeData, 1, ArxivDateTime);
+            ReadArxivData(typeData, MoreOrEqual, ArxivDateTime);
         }
 
         public async void GSMStartConnectToServer()

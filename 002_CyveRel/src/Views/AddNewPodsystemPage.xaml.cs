@@ -55,15 +55,15 @@ namespace CyveRel.Views
             // A set of k channels is offered only while the used channels plus k stay within 8, so
             // each picker item is a prefix of the 1/2/3 list. With 5 channels used, all three
             // items appear; with 6, only "1" and "2"; with 8, none.
-            if (LoadTable.CountUsedNumberChenal + 1 <= 8)
+            if (LoadTable.CountUsedNumberChenal + 1 <= Structures.ChenalsMax)
             {
                 AlgoritmCountChenalsBox.Items.Add("1 [t" + V.ToString() + ", P" + V.ToString() + ", V" + V.ToString() + "]");
             }
-            if (LoadTable.CountUsedNumberChenal + 2 <= 8)
+            if (LoadTable.CountUsedNumberChenal + 2 <= Structures.ChenalsMax)
             {
                 AlgoritmCountChenalsBox.Items.Add("2 [t" + V.ToString() + ", P" + V.ToString() + ", V" + V.ToString() + "] [t" + M.ToString() + ", P" + M.ToString() + ", V" + M.ToString() + "]");
             }
-            if (LoadTable.CountUsedNumberChenal + 3 <= 8)
+            if (LoadTable.CountUsedNumberChenal + 3 <= Structures.ChenalsMax)
             {
                 AlgoritmCountChenalsBox.Items.Add("3 [t" + V.ToString() + ", P" + V.ToString() +        ", V" + V.ToString() +        
                                              "] [t" + M.ToString() + ", P" + M.ToString() + ", V" + M.ToString() +        

@@ -78,9 +78,9 @@ namespace CyveRel.Views
             // Reset the flag before any further request, so the next wait blocks until a new
             // answer arrives and does not pass on this one.
             IsReceiveArxivAnswer = false;
-            // Option1 == 1 means the device returned a record. Any other value is taken as the end
+            // Option1 OK means the device returned a record. Any other value is taken as the end
             // of the archive, which still counts as success.
-            if (ReceiveArxiv_Option1 == 1)//то данные есть
+            if (ReceiveArxiv_Option1 == (byte)AppShell.OptionsCommand.OK)//то данные есть
             {
                 AppShell.ProgressBarIncrement();
                 // The end bound is cut to a whole hour, the same precision as the record time
@@ -119,10 +119,10 @@ namespace CyveRel.Views
                     if (ArxivTime <= EndDateTime)//добавляем временную строку в общий список, если интервал актуален
                     {
                         (ListArxiv as List<Structures.PokazaniyaTable>).Add(PokazaniyaTable);
-                        // Option 2 asks for the record after the given date, so each record's own
+                        // MoreNotEqual asks for the record after the given date, so each record's own
                         // time drives the next request. The method calls itself once per record
                         // and awaits each call.
-                        return await AsyncReadArxiv(ArxivNum, (byte)2, PokazaniyaTable.date_time, ListArxiv, StructuresTypeOfObject);//следующий запрос архива с указанием даты
+                        return await AsyncReadArxiv(ArxivNum, DataManager.MoreNotEqual, PokazaniyaTable.date_time, ListArxiv, StructuresTypeOfObject);//следующий запрос архива с указанием даты
                     }
                     else
                     {
@@ -152,9 +152,9 @@ namespace CyveRel.Views
                     if (ArxivTime <= EndDateTime)//добавляем временную строку в общий список, если интервал актуален
                     {
                         (ListArxiv as List<Structures.SummarnueTable>).Add(SummarnueTable);
-                        // Same chaining as for the readings tables: option 2 with this record's
+                        // Same chaining as for the readings tables: MoreNotEqual with this record's
                         // date fetches the next summary record.
-                        return await AsyncReadArxiv(ArxivNum, (byte)2, SummarnueTable.date_time, ListArxiv, StructuresTypeOfObject);//следующий запрос архива с указанием даты
+                        return await AsyncReadArxiv(ArxivNum, DataManager.MoreNotEqual, SummarnueTable.date_time, ListArxiv, StructuresTypeOfObject);//следующий запрос архива с указанием даты
                     }
                     else
                     {
@@ -220,9 +220,8 @@ namespace CyveRel.Views
                 // is not checked.
                 arxivDateTime.Hour = (byte)StartPeriodTime_Picker.Time.Hours; //устанавливает дату запрашиваемого архива
 
-                // Archive numbers are 0 hourly, 1 daily, 2 monthly and 3 summary. Option 1 is the
-                // first request, made by the start date.
-                if (!await AsyncReadArxiv(0, 1, arxivDateTime, ChasovueArxiv, typeof(Structures.PokazaniyaTable)))
+                // MoreOrEqual is the first request, made by the start date.
+                if (!await AsyncReadArxiv(AppShell.ChasovueRow, DataManager.MoreOrEqual, arxivDateTime, ChasovueArxiv, typeof(Structures.PokazaniyaTable)))
                 {
                     AppShell.userDialogs.Alert("Ошибка в базе данных. Часовые данные не корректны", "Ошибка", "Ок");
                     AppShell.ProgressBarShowPercent(100); //завершение
@@ -246,7 +245,7 @@ namespace CyveRel.Views
 
             if (Sytochnue_CheckBox.IsChecked)
             {
-                if (!await AsyncReadArxiv(1, 1, arxivDateTime, SytochnueArxiv, typeof(Structures.PokazaniyaTable)))
+                if (!await AsyncReadArxiv(AppShell.SytochnueRow, DataManager.MoreOrEqual, arxivDateTime, SytochnueArxiv, typeof(Structures.PokazaniyaTable)))
                 {
                     AppShell.userDialogs.Alert("Ошибка в базе данных. Суточные данные не корректны", "Ошибка", "Ок");
                     AppShell.ProgressBarShowPercent(100); //завершение
@@ -268,7 +267,7 @@ namespace CyveRel.Views
 
             if (Mesyachnue_CheckBox.IsChecked)
             {
-                if (!await AsyncReadArxiv(2, 1, arxivDateTime, MesyachnueArxiv, typeof(Structures.PokazaniyaTable)))
+                if (!await AsyncReadArxiv(AppShell.MesyachnueRow, DataManager.MoreOrEqual, arxivDateTime, MesyachnueArxiv, typeof(Structures.PokazaniyaTable)))
                 {
                     AppShell.userDialogs.Alert("Ошибка в базе данных. Месячные данные не корректны", "Ошибка", "Ок");
                     AppShell.ProgressBarShowPercent(100); //завершение
@@ -290,7 +289,7 @@ namespace CyveRel.Views
 
             if (Summarnue_CheckBox.IsChecked)
             {
-                if (!await AsyncReadArxiv(3, 1, arxivDateTime, SummarnueArxiv, typeof(Structures.SummarnueTable)))
+                if (!await AsyncReadArxiv(AppShell.SummarnueRow, DataManager.MoreOrEqual, arxivDateTime, SummarnueArxiv, typeof(Structures.SummarnueTable)))
                 {
                     AppShell.userDialogs.Alert("Ошибка в базе данных. Суммарные (интегральные) данные не корректны", "Ошибка", "Ок");
                     AppShell.ProgressBarShowPercent(100); //завершение

@@ -78,7 +78,7 @@ namespace CyveRel.Views
             OnDatePicker.Date = OnDatePicker.MaximumDate;
             switch (RazrezPicker.SelectedIndex)
             {
-                case 0:     //Часовые
+                case AppShell.ChasovueRow:     //Часовые
                     DayPlusButton.IsVisible = true;
                     HourPlusButton.IsVisible = true;
                     DayMinusButton.IsVisible = true;
@@ -119,7 +119,7 @@ namespace CyveRel.Views
                     SetArxivDateTime = MaximumArxivDateTime;
                     OnDatePicker.Date = SetArxivDateTime;
                     break;
-                case 1:     //Суточные
+                case AppShell.SytochnueRow:     //Суточные
                     DayPlusButton.IsVisible = true;
                     HourPlusButton.IsVisible = false;
                     DayMinusButton.IsVisible = true;
@@ -156,7 +156,7 @@ namespace CyveRel.Views
                     SetArxivDateTime = MaximumArxivDateTime;
                     OnDatePicker.Date = SetArxivDateTime;
                     break;
-                case 2:     //Месячные
+                case AppShell.MesyachnueRow:     //Месячные
                     DayPlusButton.IsVisible = false;
                     HourPlusButton.IsVisible = false;
                     DayMinusButton.IsVisible = false;
@@ -323,7 +323,7 @@ namespace CyveRel.Views
         {
             switch (RazrezPicker.SelectedIndex)
             {
-                case 0:
+                case AppShell.ChasovueRow:
                     AppShell.pokazaniyaFunctions.ShowPokazaniyaTable(ArxivPokazaniyaData, PodSystemPicker.SelectedIndex, AppShell.ReadArxivPokazaniyaTable,
                                                    AppShell.pokazaniyaFunctions.RazdelitelForShowPokaz,
                                                    AppShell.pokazaniyaFunctions.ChasovueTemperatura, AppShell.pokazaniyaFunctions.ChasovueDavlenie,
@@ -332,7 +332,7 @@ namespace CyveRel.Views
                                                      AppShell.pokazaniyaFunctions.ChasovueObemnui_rasxod_ed,
                                                      AppShell.pokazaniyaFunctions.ChasovueMassovui_rasxod_ed, AppShell.pokazaniyaFunctions.ChasovueEnergi_ed);
                     break;
-                case 1:
+                case AppShell.SytochnueRow:
                     AppShell.pokazaniyaFunctions.ShowPokazaniyaTable(ArxivPokazaniyaData, PodSystemPicker.SelectedIndex, AppShell.ReadArxivPokazaniyaTable,
                                                    AppShell.pokazaniyaFunctions.RazdelitelForShowPokaz,
                                                    AppShell.pokazaniyaFunctions.SytochnueTemperatura, AppShell.pokazaniyaFunctions.SytochnueDavlenie,
@@ -341,7 +341,7 @@ namespace CyveRel.Views
                                                      AppShell.pokazaniyaFunctions.SytochnueObemnui_rasxod_ed, AppShell.pokazaniyaFunctions.SytochnueMassovui_rasxod_ed,
                                                      AppShell.pokazaniyaFunctions.SytochnueEnergi_ed);
                     break;
-                case 2:
+                case AppShell.MesyachnueRow:
                     AppShell.pokazaniyaFunctions.ShowPokazaniyaTable(ArxivPokazaniyaData, PodSystemPicker.SelectedIndex, AppShell.ReadArxivPokazaniyaTable,
                                                    AppShell.pokazaniyaFunctions.RazdelitelForShowPokaz,
                                                    AppShell.pokazaniyaFunctions.MesyachnueTemperatura, AppShell.pokazaniyaFunctions.MesyachnueDavlenie,

@@ -138,7 +138,7 @@ namespace CyveRel.Views
                 // CountUsedNumberChenal + 1 is both the offered flow channel and its label, so at
                 // most eight are allowed. For example, 3 gives "= V4", while 8 gives 9 > 8 and
                 // only "Не используется" is offered.
-                if((loadTable.CountUsedNumberChenal + 1) > 8)
+                if((loadTable.CountUsedNumberChenal + 1) > Structures.ChenalsMax)
                 {
                     switch_RasxodColdWater_Picker.ItemsSource = new List<string> { "Не используется" };
                     RasxodListOfPeremens.Add("---");
