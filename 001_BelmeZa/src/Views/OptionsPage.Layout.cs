@@ -32,8 +32,6 @@ namespace BelmeZa.Views
         /// </summary>
         private void InitializeComponent()
         {
-            OptionsContent = this;
-
             work_function_Picker = CreatePicker("Отключен", "Тепловычислитель", "Поверка");
             time_integrirov_Picker = CreatePicker("5 сек", "10 сек", "30 сек", "1 мин", "2 мин", "5 мин", "10 мин");
             ActionsOnSwitchOffPitanie_Picker = CreatePicker("Отключено", "Авария", "Уведомление");

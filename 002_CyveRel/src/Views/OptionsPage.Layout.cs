@@ -13,7 +13,6 @@ namespace CyveRel.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OptionsPage : ContentPage
     {
-        private OptionsPage OptionsContent;
         private Picker work_function_Picker, time_integrirov_Picker, ActionsOnSwitchOffPitanie_Picker;
         private DatePicker StartHeatdate_Picker, EndHeatdate_Picker;
         private Entry INF_IP_Entry, INF_port_Entry, INF_Login_Entry, INF_Password_Entry;
@@ -29,8 +28,6 @@ namespace CyveRel.Views
         /// </summary>
         private void InitializeComponent()
         {
-            OptionsContent = this;
-
             string[] connectionSchedules =
             {
                 "В 24:00",
