@@ -20,7 +20,7 @@ namespace SelnoBex.Droid
   /// Permission group requested in one call, so the result is Granted only when every listed
   /// Android permission is granted.
   /// </summary>
-  public class MyPermission : Xamarin.Essentials.Permissions.BasePlatformPermission
+  public class BluetoothPermission : Xamarin.Essentials.Permissions.BasePlatformPermission
   {
     public override (string androidPermission, bool isRuntime)[] RequiredPermissions
     {
@@ -63,7 +63,7 @@ namespace SelnoBex.Droid
       Acr.UserDialogs.UserDialogs.Init(this);
       // A refusal only shows a warning; startup continues and the app is loaded without Bluetooth
       // access.
-      var _status = await Xamarin.Essentials.Permissions.RequestAsync<MyPermission>();
+      var _status = await Xamarin.Essentials.Permissions.RequestAsync<BluetoothPermission>();
       if (_status != Xamarin.Essentials.PermissionStatus.Granted)
       {
         UserDialogs.Instance.Alert("Нет доступа к Bluetooth, разрешите приложению доступ к местоположению и устройствам поблизости", "", "Ок");

@@ -368,7 +368,7 @@ namespace BelmeZa.ViewModels
             Davlenie_Imax_color = "white";
             Davlenie_value_color = "white";
 
-            bool flag = true;
+            bool isValid = true;
 
             float P_work_Max = AkseleratorTMS320f280.Convert_double_stroke_to_float(DataStorage.Instance.Params.Davlenie_P_max);
             float Izero = AkseleratorTMS320f280.Convert_double_stroke_to_float(DataStorage.Instance.Params.Davlenie_Io);
@@ -380,13 +380,13 @@ namespace BelmeZa.ViewModels
                 Davlenie_P_max_color = "red";
                 Davlenie_Io_color = "red";
 
-                flag = false;
+                isValid = false;
             }            
                         
             if (DataStorage.Instance.Params.P_max_Permisionble < P_work_Max)
             {
                 Davlenie_P_max_color = "red";
-                flag = false;
+                isValid = false;
             }
 
             float I_Work = AkseleratorTMS320f280.Convert_double_stroke_to_float(DataStorage.Instance.Params.Davlenie_Imax);
@@ -396,16 +396,16 @@ namespace BelmeZa.ViewModels
                 Davlenie_Imax_color = "red";
                 Davlenie_Io_color = "red";
 
-                flag = false;
+                isValid = false;
             }
 
             if (DataStorage.Instance.Params.I_max_Permisionble < I_Work)
             {
                 Davlenie_Imax_color = "red";
-                flag = false;
+                isValid = false;
             }
 
-            if (!flag)
+            if (!isValid)
             {
                 return;
             }
@@ -500,11 +500,11 @@ namespace BelmeZa.ViewModels
                 return;
             }
 
-            string value2 = value.Remove(0, 3);
+            string tail = value.Remove(0, 3);
 
-            if (value2.Length > 0)
+            if (tail.Length > 0)
             {
-                value = value.Remove(3, value2.Length);
+                value = value.Remove(3, tail.Length);
             }
 
 
@@ -522,11 +522,11 @@ namespace BelmeZa.ViewModels
                 return;
             }
 
-            string value2 = value.Remove(0, 2);
+            string tail = value.Remove(0, 2);
 
-            if (value2.Length > 0)
+            if (tail.Length > 0)
             {
-                value = value.Remove(2, value2.Length);
+                value = value.Remove(2, tail.Length);
             }
 
 
@@ -539,9 +539,9 @@ namespace BelmeZa.ViewModels
         /// </summary>
         public string ConvertPIFinale(string text)
         {
-            string text2 = text.Replace(" ", "");
+            string result = text.Replace(" ", "");
 
-            if (string.IsNullOrWhiteSpace(text2))
+            if (string.IsNullOrWhiteSpace(result))
             {
                 return "00.0";
             }
@@ -549,45 +549,45 @@ namespace BelmeZa.ViewModels
             int def = 0;
 
             // If parsing fails, the dot is swapped for a comma and the last character is dropped
-            // before one retry. If the retry also fails, var_x stays 0.
-            if (AkseleratorTMS320f280.TryParseDoubleMy(text, out double var_x) == false)
+            // before one retry. If the retry also fails, number stays 0.
+            if (AkseleratorTMS320f280.TryParseDoubleMy(text, out double number) == false)
             {
                 text = text.Replace(".", ",");
                 text = text.Replace("/n", "");
                 text = text.Remove(text.Length - 1);
-                AkseleratorTMS320f280.TryParseDoubleMy(text, out var_x);
+                AkseleratorTMS320f280.TryParseDoubleMy(text, out number);
             }
 
-            if ((var_x - (int)var_x) != 0)
+            if ((number - (int)number) != 0)
             {
                 def = 1;
             }
 
             // Pads the integer part to two digits, so 5 becomes "05".
-            string text3 = ((int)var_x).ToString();
+            string integerPart = ((int)number).ToString();
 
-            if (text3.Length == 1)
+            if (integerPart.Length == 1)
             {
-                text3 = text3.Insert(0, "0");
+                integerPart = integerPart.Insert(0, "0");
             }
 
 
-            text2 = text3 + ".";
+            result = integerPart + ".";
 
 
-            string text_dop = var_x.ToString();
+            string text_dop = number.ToString();
 
             if (text_dop.Length == 1)
             {
-                text2 += "0";
+                result += "0";
             }
 
             int i = text_dop.IndexOf('.');
 
             if ((i == -1) || (i == (text_dop.Length - 1)))
             {
-                text2 += "0";
-                return text2;
+                result += "0";
+                return result;
             }
 
             if (def == 1)
@@ -597,18 +597,18 @@ namespace BelmeZa.ViewModels
             }
 
 
-            float var_x2 = text_dop.ToCharArray()[0];
+            float firstChar = text_dop.ToCharArray()[0];
 
-            if (def == var_x2)
+            if (def == firstChar)
             {
-                text2 += "0";
+                result += "0";
             }
             else
             {
-                text2 += text_dop;
+                result += text_dop;
             }
 
-            return text2;
+            return result;
 
         }
 
